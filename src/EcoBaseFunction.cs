@@ -1,0 +1,11 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Xml;
+using UnityEngine;
+
+public class EcoBaseFunction
+{
+	public EcoValue Execute(EcoContext context, EcoValue[] args) { throw new NotImplementedException(); }
+}

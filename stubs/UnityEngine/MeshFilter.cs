@@ -1,0 +1,14 @@
+// Stands in for the Unity engine (skeleton).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Xml;
+
+namespace UnityEngine
+{
+	public sealed class MeshFilter : Component
+	{
+		public Mesh sharedMesh { get; set; }
+	}
+}

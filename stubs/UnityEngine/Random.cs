@@ -1,0 +1,15 @@
+// Stands in for the Unity engine (skeleton).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Xml;
+
+namespace UnityEngine
+{
+	public sealed class Random
+	{
+		public static float value { get; }
+		public static float Range(float min, float max) { throw new NotImplementedException(); }
+	}
+}
