@@ -1,10 +1,8 @@
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using System.Xml;
 using UnityEngine;
 
+/// <summary>
+/// Lets a building be selected in house-edit mode; set by JCellData.AddObjects.
+/// </summary>
 public class JBuildingHandle : MonoBehaviour
 {
 	public JCellData cell;

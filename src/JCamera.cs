@@ -1,11 +1,21 @@
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using System.Xml;
 using UnityEngine;
 
-public class JCamera
+public class JCamera : MonoBehaviour
 {
-	public static bool IsNear { get; }
+	/// <summary>
+	/// Below this height the main camera is in its near view, close to the terrain.
+	/// </summary>
+	private const float NEAR_HEIGHT = 1000f;
+	
+	/// <summary>
+	/// True while the main camera is in its near view, where the brush works.
+	/// </summary>
+	public static bool IsNear
+	{
+		get
+		{
+			Camera cam = Camera.main;
+			return cam && cam.transform.position.y < NEAR_HEIGHT;
+		}
+	}
 }

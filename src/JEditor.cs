@@ -1,11 +1,12 @@
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using System.Xml;
 using UnityEngine;
 
-public class JEditor
+public class JEditor : MonoBehaviour
 {
-	public JScenario scenario;
+	/// <summary>
+	/// The scenario that JGameControl has loaded.
+	/// </summary>
+	public JScenario scenario
+	{
+		get { return JGameControl.scenario; }
+	}
 }

@@ -1,15 +1,12 @@
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using System.Xml;
-using UnityEngine;
-
 public class JRenderTerrain
 {
+	/// <summary>
+	/// The detail counts of one cell for one detail prototype; map is made on the first non-zero
+	/// count.
+	/// </summary>
 	public class DetailMap
 	{
-		public bool isEmpty;
+		public bool isEmpty = true;
 		public int[,] map;
 	}
 }
