@@ -1,8 +1,12 @@
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using System.Xml;
-using UnityEngine;
+/// <summary>
+/// A script variable; assigning to it replaces its value.
+/// </summary>
+public class EcoVar
+{
+	public EcoValue value;
 
-public class EcoVar { }
+	public EcoVar(EcoValue value)
+	{
+		this.value = value;
+	}
+}
