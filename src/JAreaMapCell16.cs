@@ -1,11 +1,35 @@
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using System.Xml;
-using UnityEngine;
-
+/// <summary>
+/// Area map cell with 16 bits per tile.
+/// </summary>
 public class JAreaMapCell16 : JAreaMapCell
 {
-	public JAreaMapCell16(int cx, int cy) { throw new NotImplementedException(); }
+	private ushort[] values = new ushort[CELL_SIZE * CELL_SIZE];
+
+	public JAreaMapCell16(int cx, int cy)
+	{
+		this.cx = cx;
+		this.cy = cy;
+	}
+
+	public override int Get(int x, int y)
+	{
+		return values[x + y * CELL_SIZE];
+	}
+
+	public override void Set(int x, int y, int v)
+	{
+		int offset = x + y * CELL_SIZE;
+		if (values[offset] != v)
+		{
+			values[offset] = (ushort)v;
+			isChanged = true;
+		}
+	}
+
+	internal override JAreaMapCell Copy()
+	{
+		JAreaMapCell16 copy = new JAreaMapCell16(cx, cy);
+		values.CopyTo(copy.values, 0);
+		return copy;
+	}
 }
