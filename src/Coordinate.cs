@@ -1,13 +1,14 @@
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using System.Xml;
-using UnityEngine;
-
+/// <summary>
+/// A point of the terrain grid.
+/// </summary>
 public struct Coordinate
 {
 	public int x;
 	public int y;
-	public Coordinate(int x, int y) { throw new NotImplementedException(); }
+
+	public Coordinate(int x, int y)
+	{
+		this.x = x;
+		this.y = y;
+	}
 }

@@ -1,10 +1,6 @@
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using System.Xml;
-using UnityEngine;
-
+/// <summary>
+/// A terrain point that an action object influences, with value v.
+/// </summary>
 public class InfluenceCoordinate
 {
 	public int x;

@@ -2562,9 +2562,9 @@ public class JCellData
                 Vector3 p = b.pos;
                 p.x *= 20f;
                 p.z *= 20f;
-                writer.WriteAttributeString("position", JStringUtils.Vector3ToString(p + w));
-                writer.WriteAttributeString("rotation", JStringUtils.Vector3ToString(b.rotation.eulerAngles));
-                writer.WriteAttributeString("scale", JStringUtils.Vector3ToString(b.scale));
+                writer.WriteAttributeString("position", JUtil.V3ToStr(p + w));
+                writer.WriteAttributeString("rotation", JUtil.V3ToStr(b.rotation.eulerAngles));
+                writer.WriteAttributeString("scale", JUtil.V3ToStr(b.scale));
                 writer.WriteEndElement();
             }
     }

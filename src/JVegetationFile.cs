@@ -364,8 +364,6 @@ public static class JVegetationFile {
         vegetation.changes = changes.ToArray();
         vegetation.steps = steps.ToArray();
         vegetation.acceptableMeasures = measures.ToArray();
-        // Called last, after every array is assigned, because it works from the loaded data.
-        vegetation.UpdateStableParam();
         return vegetation;
     }
 
@@ -394,9 +392,17 @@ public static class JVegetationFile {
         }
 
         // Sets the back-reference from each vegetation to its succession, including for
-        // successions with no vegetation.
+        // successions with no vegetation, and each vegetation's and tile's index.
         foreach (JXVegetation veg in succ.vegetation) {
             veg.succession = succ;
+            veg.index = Array.IndexOf(succ.vegetation, veg);
+            foreach (JXTerrainTile tile in veg.tiles) {
+                tile.vegetation = veg;
+                tile.index = Array.IndexOf(veg.tiles, tile);
+            }
+            // Called after index is set, because a step back to the vegetation itself does not
+            // make it unstable.
+            veg.UpdateStableParam();
         }
         return succ;
     }

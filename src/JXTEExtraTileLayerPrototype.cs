@@ -1,10 +1,11 @@
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using System.Xml;
 using UnityEngine;
 
+/// <summary>
+/// An extra layer drawn over a tile with its own material, on the water surface when
+/// useWaterHeights is set, else on the ground.
+/// </summary>
+[Serializable]
 public class JXTEExtraTileLayerPrototype
 {
 	public bool useWaterHeights;

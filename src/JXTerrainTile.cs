@@ -1,10 +1,10 @@
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using System.Xml;
 using UnityEngine;
 
+/// <summary>
+/// One look (variant) of a vegetation: splat amounts, trees, objects, details and extra layers.
+/// </summary>
+[Serializable]
 public class JXTerrainTile
 {
 	public int index;
@@ -17,4 +17,13 @@ public class JXTerrainTile
 	public JXTerrainTileObjectData[] objects;
 	public int[] detailCounts;
 	public int[] extraLayers;
+
+	public JXTerrainTile()
+	{
+		// Starts with empty arrays, so none of them is ever null.
+		trees = new JXTerrainTileTreeData[0];
+		objects = new JXTerrainTileObjectData[0];
+		detailCounts = new int[0];
+		extraLayers = new int[0];
+	}
 }

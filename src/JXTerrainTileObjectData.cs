@@ -1,10 +1,10 @@
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using System.Xml;
-using UnityEngine;
 
+/// <summary>
+/// An object on a tile, at x, y (0..1 in the tile) spread over radius r. index points into
+/// JElements' object prefabs.
+/// </summary>
+[Serializable]
 public class JXTerrainTileObjectData
 {
 	public int index;
@@ -16,5 +16,12 @@ public class JXTerrainTileObjectData
 	public float maxHeight;
 	public float minWidthVariance;
 	public float maxWidthVariance;
-	public string GetName() { throw new NotImplementedException(); }
+
+	/// <summary>
+	/// The name of the object prefab this object uses.
+	/// </summary>
+	public string GetName()
+	{
+		return JElements.self.objectPrefabs[index].name;
+	}
 }

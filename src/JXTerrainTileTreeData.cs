@@ -1,10 +1,11 @@
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using System.Xml;
 using UnityEngine;
 
+/// <summary>
+/// A tree on a tile, at x, y (0..1 in the tile) spread over radius r. prototypeIndex points into
+/// JElements' tree prototypes.
+/// </summary>
+[Serializable]
 public class JXTerrainTileTreeData
 {
 	public int prototypeIndex;
@@ -17,5 +18,12 @@ public class JXTerrainTileTreeData
 	public float maxWidthVariance;
 	public Color colorFrom;
 	public Color colorTo;
-	public string GetName() { throw new NotImplementedException(); }
+
+	/// <summary>
+	/// The name of the tree prototype this tree uses.
+	/// </summary>
+	public string GetName()
+	{
+		return JElements.self.treePrototypes[prototypeIndex].name;
+	}
 }
