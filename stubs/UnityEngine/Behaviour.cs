@@ -1,14 +1,22 @@
-// Stands in for the Unity engine (skeleton).
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using System.Xml;
-
+// Stands in for the Unity engine: Behaviour, a component that can be enabled and disabled.
 namespace UnityEngine
 {
 	public class Behaviour : Component
 	{
-		public bool enabled { get; set; }
+		private bool m_enabled = true;
+
+		/// <summary>Changing it on an active, awakened component calls OnEnable or OnDisable.</summary>
+		public bool enabled
+		{
+			get { return m_enabled; }
+			set
+			{
+				if (m_enabled == value) return;
+				m_enabled = value;
+				Scene.SyncComponent(this);
+			}
+		}
+
+		internal override bool IsEnabledSelf { get { return m_enabled; } }
 	}
 }

@@ -1,16 +1,31 @@
-// Stands in for the Unity engine (skeleton).
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using System.Xml;
+// Stands in for the Unity engine: Color, four float channels, usually in 0..1.
+using System.Globalization;
 
 namespace UnityEngine
 {
 	public struct Color
 	{
-		public static Color black { get; }
-		public static Color white { get; }
-		public static Color Lerp(Color a, Color b, float t) { throw new NotImplementedException(); }
+		public float r;
+		public float g;
+		public float b;
+		public float a;
+
+		public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
+		public Color(float r, float g, float b) : this(r, g, b, 1f) { }
+
+		public static Color black { get { return new Color(0f, 0f, 0f, 1f); } }
+		public static Color white { get { return new Color(1f, 1f, 1f, 1f); } }
+
+		/// <summary>Blends each channel, alpha included; t is clamped to 0..1.</summary>
+		public static Color Lerp(Color a, Color b, float t)
+		{
+			t = Mathf.Clamp01(t);
+			return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
+		}
+
+		public override string ToString()
+		{
+			return string.Format(CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
+		}
 	}
 }

@@ -1,9 +1,5 @@
-// Stands in for the Unity engine (skeleton).
+// Stands in for the Unity engine: Color32, four byte channels.
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using System.Xml;
 
 namespace UnityEngine
 {
@@ -12,7 +8,29 @@ namespace UnityEngine
 		public byte r;
 		public byte g;
 		public byte b;
-		public Color32(byte r, byte g, byte b, byte a) { throw new NotImplementedException(); }
-		public static implicit operator Color32(Color c) { throw new NotImplementedException(); }
+		public byte a;
+
+		public Color32(byte r, byte g, byte b, byte a) { this.r = r; this.g = g; this.b = b; this.a = a; }
+
+		/// <summary>Each channel is clamped to 0..1 and rounded to 0..255.</summary>
+		public static implicit operator Color32(Color c)
+		{
+			return new Color32(ToByte(c.r), ToByte(c.g), ToByte(c.b), ToByte(c.a));
+		}
+
+		public static implicit operator Color(Color32 c)
+		{
+			return new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
+		}
+
+		private static byte ToByte(float f)
+		{
+			return (byte)Math.Round(Mathf.Clamp01(f) * 255f);
+		}
+
+		public override string ToString()
+		{
+			return "RGBA(" + r + ", " + g + ", " + b + ", " + a + ")";
+		}
 	}
 }

@@ -1,10 +1,4 @@
-// Stands in for the Unity engine (skeleton).
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using System.Xml;
-
+// Stands in for the Unity engine: CombineInstance, one mesh part for Mesh.CombineMeshes.
 namespace UnityEngine
 {
 	public struct CombineInstance

@@ -1,10 +1,4 @@
-// Stands in for the Unity engine (skeleton).
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using System.Xml;
-
+// Stands in for the Unity engine: TextureFormat, the pixel formats the game names (Unity's numbers).
 namespace UnityEngine
 {
 	public enum TextureFormat
