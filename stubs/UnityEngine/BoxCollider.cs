@@ -1,15 +1,10 @@
-// Stands in for the Unity engine (skeleton).
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using System.Xml;
-
+// Stands in for the Unity engine: BoxCollider, a box that Physics.Raycast hits.
 namespace UnityEngine
 {
+	/// <summary>A box with its centre and size in the GameObject's local space (size (1, 1, 1) until set).</summary>
 	public sealed class BoxCollider : Collider
 	{
 		public Vector3 center { get; set; }
-		public Vector3 size { get; set; }
+		public Vector3 size { get; set; } = Vector3.one;
 	}
 }

@@ -1,14 +1,11 @@
-// Stands in for the Unity engine (skeleton).
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using System.Xml;
-
+// Stands in for the Unity engine: Font, a font with the material its text is drawn with (plain data here).
 namespace UnityEngine
 {
 	public sealed class Font : Object
 	{
-		public Material material { get; }
+		public Font() { name = string.Empty; }
+
+		/// <summary>Settable so that a host can give it a material.</summary>
+		public Material material { get; set; }
 	}
 }

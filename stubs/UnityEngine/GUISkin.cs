@@ -1,10 +1,4 @@
-// Stands in for the Unity engine (skeleton).
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using System.Xml;
-
+// Stands in for the Unity engine: GUISkin, a set of GUI styles (plain data, nothing in it here).
 namespace UnityEngine
 {
 	public sealed class GUISkin : ScriptableObject { }

@@ -1,15 +1,23 @@
-// Stands in for the Unity engine (skeleton).
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using System.Xml;
-
+// Stands in for the Unity engine: Material, plain data (name, colour, main texture).
 namespace UnityEngine
 {
 	public class Material : Object
 	{
-		public Material(Material source) { throw new NotImplementedException(); }
+		/// <summary>A new material, white, without texture. (Unity makes one from a shader; the host has none.)</summary>
+		public Material()
+		{
+			name = string.Empty;
+			color = Color.white;
+		}
+
+		/// <summary>A copy of source, with its name, colour and texture.</summary>
+		public Material(Material source)
+		{
+			name = source.name;
+			color = source.color;
+			mainTexture = source.mainTexture;
+		}
+
 		public Texture mainTexture { get; set; }
 		public Color color { get; set; }
 	}

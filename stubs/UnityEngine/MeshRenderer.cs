@@ -1,10 +1,4 @@
-// Stands in for the Unity engine (skeleton).
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using System.Xml;
-
+// Stands in for the Unity engine: MeshRenderer, the Renderer of a mesh.
 namespace UnityEngine
 {
 	public class MeshRenderer : Renderer { }

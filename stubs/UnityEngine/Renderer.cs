@@ -1,15 +1,22 @@
-// Stands in for the Unity engine (skeleton).
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using System.Xml;
-
+// Stands in for the Unity engine: Renderer, the materials a GameObject is drawn with (nothing is drawn).
 namespace UnityEngine
 {
 	public class Renderer : Component
 	{
-		public Material sharedMaterial { get; set; }
-		public Material[] sharedMaterials { get; set; }
+		private Material[] m_materials = new Material[0];
+
+		/// <summary>The first material; setting it leaves just that one.</summary>
+		public Material sharedMaterial
+		{
+			get { return m_materials.Length > 0 ? m_materials[0] : null; }
+			set { m_materials = new Material[] { value }; }
+		}
+
+		/// <summary>The materials, one per submesh; copied in and out.</summary>
+		public Material[] sharedMaterials
+		{
+			get { return (Material[])m_materials.Clone(); }
+			set { m_materials = value == null ? new Material[0] : (Material[])value.Clone(); }
+		}
 	}
 }

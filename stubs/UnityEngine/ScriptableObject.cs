@@ -1,10 +1,4 @@
-// Stands in for the Unity engine (skeleton).
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using System.Xml;
-
+// Stands in for the Unity engine: ScriptableObject, the base of data assets.
 namespace UnityEngine
 {
 	public class ScriptableObject : Object { }

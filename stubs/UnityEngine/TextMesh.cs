@@ -1,15 +1,10 @@
-// Stands in for the Unity engine (skeleton).
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using System.Xml;
-
+// Stands in for the Unity engine: TextMesh, text shown in the scene (plain data here).
 namespace UnityEngine
 {
 	public sealed class TextMesh : Component
 	{
 		public string text { get; set; }
-		public Font font { get; }
+		/// <summary>Settable so that a host can give it a font.</summary>
+		public Font font { get; set; }
 	}
 }

@@ -1,15 +1,9 @@
-// Stands in for the Unity engine (skeleton).
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.IO;
-using System.Xml;
-
+// Stands in for the Unity engine: Texture, the base of images, with a size in pixels.
 namespace UnityEngine
 {
 	public class Texture : Object
 	{
-		public virtual int width { get; }
-		public virtual int height { get; }
+		public virtual int width { get { return 0; } }
+		public virtual int height { get { return 0; } }
 	}
 }
