@@ -60,11 +60,6 @@ namespace UnityEngine
 			});
 		}
 
-		internal static bool Has(Component c, string name)
-		{
-			return c is MonoBehaviour && Find(c.GetType(), name) != null;
-		}
-
 		/// <summary>Calls the method if the component's type has it; an exception in it is logged, as Unity does.</summary>
 		internal static void Call(Component c, string name)
 		{
