@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Xml;
 using UnityEngine;
@@ -95,6 +96,15 @@ public abstract class JAreaMapCell
 	/// </summary>
 	public virtual void GenerateMeshShowOnePlus(JCellData cell, Mesh mesh)
 	{
+		FillMesh(mesh, Get, cell.GetCornerHeight);
+	}
+
+	/// <summary>
+	/// The quads of GenerateMeshShowOnePlus for the 64x64 values that value(x, y) gives, with the
+	/// corner heights that cornerHeight(x, y) gives; JEditArea shows its section the same way.
+	/// </summary>
+	internal static void FillMesh(Mesh mesh, Func<int, int, int> value, Func<int, int, float> cornerHeight)
+	{
 		List<Vector3> vertices = new List<Vector3>();
 		List<Vector2> uv = new List<Vector2>();
 		List<int> indices = new List<int>();
@@ -106,7 +116,7 @@ public abstract class JAreaMapCell
 		{
 			for (int x = 0; x < CELL_SIZE; x++)
 			{
-				int v = Get(x, y);
+				int v = value(x, y);
 				if (v < 1)
 					continue;
 
@@ -118,10 +128,10 @@ public abstract class JAreaMapCell
 				uv.Add(new Vector2(delta * (type + 0), delta * (row + 1)));
 				uv.Add(new Vector2(delta * (type + 1), delta * (row + 1)));
 
-				vertices.Add(new Vector3(x + 0, cell.GetCornerHeight(x + 0, y + 0), y + 0));
-				vertices.Add(new Vector3(x + 1, cell.GetCornerHeight(x + 1, y + 0), y + 0));
-				vertices.Add(new Vector3(x + 0, cell.GetCornerHeight(x + 0, y + 1), y + 1));
-				vertices.Add(new Vector3(x + 1, cell.GetCornerHeight(x + 1, y + 1), y + 1));
+				vertices.Add(new Vector3(x + 0, cornerHeight(x + 0, y + 0), y + 0));
+				vertices.Add(new Vector3(x + 1, cornerHeight(x + 1, y + 0), y + 0));
+				vertices.Add(new Vector3(x + 0, cornerHeight(x + 0, y + 1), y + 1));
+				vertices.Add(new Vector3(x + 1, cornerHeight(x + 1, y + 1), y + 1));
 
 				// Same winding as JEditAreas, so the quads face upward.
 				indices.Add(index + 1);

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -39,54 +38,8 @@ public class JEditArea : MonoBehaviour
 			GetComponent<MeshFilter>().sharedMesh = mesh;
 		}
 		
-		List<Vector3> vertices = new List<Vector3>();
-		List<Vector2> uv = new List<Vector2>();
-		List<int> indices = new List<int>();
-		
-		float delta = 0.1f;
-		int index = 0;
-		
-		for (int y = 0; y < JTerrainData.CELL_SIZE; ++y)
-		{
-			for (int x = 0; x < JTerrainData.CELL_SIZE; ++x)
-			{
-				int v = values[y, x];
-				if (v > 0)
-				{
-					// Same 10 x 10 atlas as the brush preview of JEditAreas.
-					int type = (v - 1) % 10;
-					int brush = 9 - ((v - 1) / 10);
-					
-					uv.Add(new Vector2(delta * (type + 0), delta * (brush + 0)));
-					uv.Add(new Vector2(delta * (type + 1), delta * (brush + 0)));
-					uv.Add(new Vector2(delta * (type + 0), delta * (brush + 1)));
-					uv.Add(new Vector2(delta * (type + 1), delta * (brush + 1)));
-					
-					// The section's GameObject sits at its offset, so vertices are local to it.
-					vertices.Add(new Vector3(x + 0, data.GetCornerHeight(ox + x + 0, oy + y + 0), y + 0));
-					vertices.Add(new Vector3(x + 1, data.GetCornerHeight(ox + x + 1, oy + y + 0), y + 0));
-					vertices.Add(new Vector3(x + 0, data.GetCornerHeight(ox + x + 0, oy + y + 1), y + 1));
-					vertices.Add(new Vector3(x + 1, data.GetCornerHeight(ox + x + 1, oy + y + 1), y + 1));
-					
-					indices.Add(index + 1);
-					indices.Add(index + 0);
-					indices.Add(index + 2);
-					
-					indices.Add(index + 1);
-					indices.Add(index + 2);
-					indices.Add(index + 3);
-					
-					index += 4;
-				}
-			}
-		}
-		mesh.Clear();
-		if (index == 0)
-			return;
-		mesh.vertices = vertices.ToArray();
-		mesh.uv = uv.ToArray();
-		mesh.triangles = indices.ToArray();
-		mesh.RecalculateNormals();
+		// The section's GameObject sits at its offset, so vertices are local to it.
+		JAreaMapCell.FillMesh(mesh, (x, y) => values[y, x], (x, y) => data.GetCornerHeight(ox + x, oy + y));
 	}
 	
 	public void SetOffset(JTerrainData data, int sx, int sy)
