@@ -51,8 +51,9 @@ public class JTerrainData
 			{
 				JCellData jcellData = this.cells[j + cx + (i + cy) * this.cWidth];
 				// Cells are reused rather than copied, so each is loaded before its grid indices
-				// are renumbered to its place in the new block.
-				jcellData.Load();
+				// are renumbered to its place in the new block; a loaded cell keeps its edits.
+				if (!jcellData.isLoaded)
+					jcellData.Load();
 				jcellData.xIndex = j;
 				jcellData.yIndex = i;
 				array[j + i * countX] = jcellData;

@@ -120,7 +120,10 @@ public class DataTests
 		File.WriteAllText(dir + "roads.xml", "<roads><road points=\"70,1,70|100,2,120\"/><road points=\"80,0,10|90,0,80\"/></roads>");
 		JTerrainData d = Load("Big", false).data;
 		float h = d.GetHeight(70, 100);
+		// An edit not yet saved survives the resize.
+		d.SetHeight(71, 100, 42f);
 		d.Resize(1, 1, 1, 1);
+		Assert.Equal(42f, d.GetHeight(7, 36));
 		Assert.Equal(64, d.width);
 		Assert.Equal(64, d.height);
 		Assert.Equal(h, d.GetHeight(6, 36));
