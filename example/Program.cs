@@ -81,10 +81,13 @@ public static class Program
 
 		GameObject elementsGO = Inactive("Elements");
 		JElements elements = elementsGO.AddComponent<JElements>();
-		// One per animal type, without UNDEFINED.
+		// One per animal type, without UNDEFINED, each with the JAnimal that a shown cell fills in.
 		elements.animalPrefabs = new GameObject[Enum.GetValues(typeof(EAnimalTypes)).Length - 1];
 		for (int i = 0; i < elements.animalPrefabs.Length; i++)
+		{
 			elements.animalPrefabs[i] = new GameObject(((EAnimalTypes)i).ToString());
+			elements.animalPrefabs[i].AddComponent<JAnimal>();
+		}
 		GameObject building = Inactive("Huis");
 		building.AddComponent<MeshFilter>().sharedMesh = new Mesh();
 		building.AddComponent<MeshRenderer>().sharedMaterial = Placeholder("Huis");
