@@ -516,6 +516,10 @@ public class JDoSuccession : MonoBehaviour {
 
 		yield return 0;
 
+		if (hasProgress) {
+			scenario.RunGameRules(JGameRule.M_BEFORE_SUCCESSION);
+		}
+
 		// Initialize actions
 		if (hasProgress) {
 			foreach(JScenario.ActionInfo info in scenario.actions.Values) {
@@ -618,6 +622,9 @@ public class JDoSuccession : MonoBehaviour {
 		while(activeThreads > 0) {
 			yield return 0;
 		}			
+		if (hasProgress) {
+			scenario.RunGameRules(JGameRule.M_AFTER_MEASURE);
+		}
 
 		// Update areas that are impassible from one side (impassible barriers)
 		foreach (JCellData cell in sinfo.data.cells) {
@@ -652,8 +659,14 @@ public class JDoSuccession : MonoBehaviour {
 			}
 			Info.resultMaps = null;
 		}
+		if (hasProgress) {
+			scenario.RunGameRules(JGameRule.M_AFTER_RESEARCH);
+		}
 		
 		yield return 0;
+		if (hasProgress) {
+			scenario.RunGameRules(JGameRule.M_AFTER_SUCCESSION);
+		}
 		// Cleared last so a new succession cannot start before results are stored.
 		isDoingSuccession = false;
 	}

@@ -41,5 +41,6 @@ public class JGameControl : MonoBehaviour
 			scenario = JScenario.Load(scenarioName, null, true, false);
 			scenario.progress = new JScenarioProgress(scenario);
 		}
+		scenario.RunGameRules(JGameRule.M_AFTER_LOAD);
 	}
 }

@@ -62,6 +62,18 @@ public class JScenario
 	}
 
 	/// <summary>
+	/// Runs each game rule that is not disabled and whose mask has a bit of mask, in order.
+	/// </summary>
+	public void RunGameRules(int mask)
+	{
+		foreach (JGameRule rule in gameRules)
+		{
+			if (!rule.disabled && (rule.ruleMask & mask) != 0)
+				rule.Execute(context);
+		}
+	}
+
+	/// <summary>
 	/// Loads the scenario name from the scenarios folder; path is the savegame's folder, or null
 	/// for a new game. With previewOnly the successions and the terrain are not loaded.
 	/// </summary>

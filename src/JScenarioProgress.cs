@@ -116,7 +116,10 @@ public class JScenarioProgress
 		// holds no duplicates.
 		name = name.ToLower();
 		if (!encyclopediaViewed.Contains(name))
+		{
 			encyclopediaViewed.Add(name);
+			scenario.RunGameRules(JGameRule.M_AFTER_ENCYCLOPEDIA);
+		}
 	}
 
 	/// <summary>
