@@ -681,6 +681,9 @@ public class JExpression
 			case VarType.BUDGET:
 			return s.IsGameMode ? s.progress.budget : s.startBudget;
 
+			case VarType.YEAR_COST:
+			return s.IsGameMode ? s.progress.CalculateYearlyCosts() : 0L;
+
 			case VarType.MEASURE:
 			return GetValueFunc(GetMeasures(context, targetArea, (EActionTypes)index), subVarType);
 

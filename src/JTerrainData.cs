@@ -150,6 +150,11 @@ public class JTerrainData
 		{
 			this.roads.Save(path);
 		}
+		else
+		{
+			// The saved cells now live in this folder.
+			this.scenario.saveGamePath = path.EndsWith(Path.DirectorySeparatorChar.ToString()) ? path : path + Path.DirectorySeparatorChar;
+		}
 	}
 
 	public void ClearParamType(EParamTypes t)

@@ -428,6 +428,22 @@ public class GameTests
 		JScenarioProgress again = JScenarioProgress.Load(second, false);
 		Assert.Equal("Bos", again.scenario.data.GetVegetation(30, 100).name);
 		Assert.Equal(1, Painted(again, PLAGGEN, 20, 60));
+
+		// A new game saved, played on and saved elsewhere loads from there as it was, also the cells
+		// that the year left alone.
+		scenario = NewGame();
+		foreach (JCellData cell in scenario.data.cells)
+			cell.ClearNeedCalculateSuccession();
+		scenario.data.SetVegetation(20, 20, scenario.successions[0].vegetation[3], 0);
+		first = TestScene.TempFolder();
+		scenario.progress.Save(first);
+		scenario.data.Save(first, false);
+		TestScene.RunYear(scenario);
+		second = TestScene.TempFolder();
+		scenario.progress.Save(second);
+		scenario.data.Save(second, false);
+		Directory.Delete(first, true);
+		Assert.Equal(Vegetation(scenario), Vegetation(JScenarioProgress.Load(second, false).scenario));
 	}
 
 	[Fact]
@@ -483,5 +499,73 @@ public class GameTests
 		Assert.True(loaded.IsEncyclopediaEntryViewed("STRUIKHEIDE"));
 		loaded.MarkEncyclopediaEntryViewed("heide");
 		Assert.Equal(2, loaded.CountEncyclopediaViewer());
+	}
+
+	private static double Global(JScenario scenario, string name)
+	{
+		return ((EcoNumberValue)scenario.context.Get(name)).v;
+	}
+
+	// Each rule counts its runs; one disables itself, one fails while running.
+	[Fact]
+	public void GameRulesRunAtTheirEvents()
+	{
+		string folder = TestScene.TempFolder();
+		Directory.CreateDirectory(folder + "Regels");
+		foreach (string file in Directory.GetFiles(Path.Combine(TestScene.root, "scenarios", "Sample")))
+			File.Copy(file, Path.Combine(folder, "Regels", Path.GetFileName(file)));
+		string xml = Path.Combine(folder, "Regels", "scenario.xml");
+		File.WriteAllText(xml, File.ReadAllText(xml).Replace("</scenario>",
+			"<gamerule name=\"Onderzoek\" mask=\"1\" script=\"onderzoek = onderzoek + 1;\"/>\n" +
+			"<gamerule name=\"Maatregel\" mask=\"2\" script=\"maatregel = maatregel + 1;\"/>\n" +
+			"<gamerule name=\"Laden\" mask=\"4\" script=\"laden = laden + 1;\"/>\n" +
+			"<gamerule name=\"Fout\" mask=\"8\" script=\"fout = onbekend;\"/>\n" +
+			"<gamerule name=\"Na\" mask=\"16\" script=\"na = na + 1;\nvolgorde = volgorde * 10 + 2;\"/>\n" +
+			"<gamerule name=\"Voor\" mask=\"8\" script=\"voor = voor + 1;\nvolgorde = volgorde * 10 + 1;\"/>\n" +
+			"<gamerule name=\"Encyclopedie\" mask=\"32\" script=\"encyclopedie = encyclopedie + 1;\"/>\n" +
+			"<gamerule name=\"Twee\" mask=\"20\" script=\"twee = twee + 1;\"/>\n" +
+			"<gamerule name=\"Eenmalig\" mask=\"16\" script=\"eenmalig = eenmalig + 1;\n_disablerule = true;\"/>\n" +
+			"</scenario>"));
+		// The counters start at 0 in a savegame, which the game then starts from.
+		JConfig.scenariosPath = folder;
+		JScenario scenario = JScenario.Load("Regels", null, true, false);
+		scenario.progress = new JScenarioProgress(scenario);
+		new EcoScript().ParseBlock(scenario.context, "onderzoek = 0; maatregel = 0; laden = 0; na = 0; voor = 0; volgorde = 0; encyclopedie = 0; twee = 0; eenmalig = 0;").Execute(scenario.context);
+		string save = TestScene.TempFolder();
+		scenario.progress.Save(save);
+		scenario.data.Save(save, false);
+		TestScene.Add<JDoSuccession>();
+		StartGame(save);
+		PlayerLoop.RunFrame();
+		scenario = JGameControl.scenario;
+		Assert.Equal(new double[] { 0, 0, 1, 0, 0, 1 }, new double[] { Global(scenario, "onderzoek"), Global(scenario, "maatregel"), Global(scenario, "laden"), Global(scenario, "voor"), Global(scenario, "na"), Global(scenario, "twee") });
+
+		TextWriter console = Console.Error;
+		StringWriter errors = new StringWriter();
+		Console.SetError(errors);
+		try
+		{
+			TestScene.RunYear(scenario);
+		}
+		finally
+		{
+			Console.SetError(console);
+		}
+		Assert.Contains("Fout: Script fout: line 1: unknown name 'onbekend'", errors.ToString());
+		Assert.Equal(new double[] { 1, 1, 1, 1, 1, 2, 12, 1 }, new double[] { Global(scenario, "onderzoek"), Global(scenario, "maatregel"), Global(scenario, "laden"), Global(scenario, "voor"), Global(scenario, "na"), Global(scenario, "twee"), Global(scenario, "volgorde"), Global(scenario, "eenmalig") });
+		Assert.True(scenario.gameRules[9].disabled);
+
+		scenario.progress.MarkEncyclopediaEntryViewed("Heide");
+		scenario.progress.MarkEncyclopediaEntryViewed("heide");
+		Assert.Equal(1, Global(scenario, "encyclopedie"));
+
+		// The disabled rule stays off after save and load.
+		save = TestScene.TempFolder();
+		scenario.progress.Save(save);
+		scenario.data.Save(save, false);
+		scenario = JScenarioProgress.Load(save, false).scenario;
+		TestScene.RunYear(scenario);
+		Assert.Equal(2, Global(scenario, "na"));
+		Assert.Equal(1, Global(scenario, "eenmalig"));
 	}
 }

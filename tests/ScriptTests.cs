@@ -93,6 +93,10 @@ public class ScriptTests
 		Assert.Equal(500L, Eval(s, "budget*2"));
 		JExpression.ParseVariable("budget", s.oldContext, false).SetValue(s.oldContext, 75);
 		Assert.Equal(75L, s.progress.budget);
+		s.progress.GetMeasureMap(EActionTypes.MaaienZomerAfvoeren).GetCell(0, 0).Set(50, 60, (int)EActionTypes.MaaienZomerAfvoeren & 15);
+		Assert.Equal(s.progress.CalculateYearlyCosts(), Eval(s, "jaarkosten"));
+		Assert.Equal(12L, Eval(s, "jaarkosten"));
+		Assert.Equal(0L, Eval(editor, "jaarkosten"));
 		Assert.False(JExpression.ParseVariable("waarden[4].max", s.oldContext, false).SetValue(s.oldContext, 1));
 
 		// counters, with their defaults; constants win over counters of the same name
