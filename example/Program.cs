@@ -94,7 +94,11 @@ public static class Program
 		building.SetActive(true);
 		elements.buildingPrefabs = new GameObject[] { building };
 		elements.treePrototypes = new GameObject[] { new GameObject("Boom") };
-		elements.objectPrefabs = new GameObject[] { new GameObject("Object") };
+		// Two or more instances of an object are merged through its mesh and material.
+		GameObject thing = new GameObject("Object");
+		thing.AddComponent<MeshFilter>().sharedMesh = new Mesh();
+		thing.AddComponent<MeshRenderer>().sharedMaterial = Placeholder("Object");
+		elements.objectPrefabs = new GameObject[] { thing };
 		DetailPrototype detail = new DetailPrototype();
 		detail.prototype = new GameObject("Gras");
 		elements.detailPrototypes = new DetailPrototype[] { detail };
@@ -123,6 +127,8 @@ public static class Program
 		area.AddComponent<JDisplayArea>();
 		area.SetActive(true);
 		GameObject areasGO = Inactive("DisplayAreas");
+		// Areas and the brush are built in tiles.
+		areasGO.transform.localScale = new Vector3(JTerrainData.HORIZONTAL_SCALE, 1f, JTerrainData.HORIZONTAL_SCALE);
 		JDisplayAreas areas = areasGO.AddComponent<JDisplayAreas>();
 		areas.displayAreaPrefab = area;
 		areas.baseMaterial = Placeholder("Gebied");
@@ -147,18 +153,25 @@ public static class Program
 		editArea.AddComponent<JEditArea>();
 		editArea.SetActive(true);
 		GameObject editAreasGO = Inactive("EditAreas");
+		editAreasGO.transform.localScale = new Vector3(JTerrainData.HORIZONTAL_SCALE, 1f, JTerrainData.HORIZONTAL_SCALE);
 		editAreasGO.AddComponent<MeshFilter>();
 		editAreasGO.AddComponent<MeshRenderer>();
 		JEditAreas editAreas = editAreasGO.AddComponent<JEditAreas>();
 		editAreas.areaPrefab = editArea;
 		editAreas.editor = editor;
 
+		GameObject terrainGO = Inactive("Terrain");
+		terrainGO.layer = 8;
+		terrainGO.AddComponent<Terrain>();
+		terrainGO.AddComponent<TerrainCollider>();
+		terrainGO.AddComponent<JRenderTerrain>();
+
 		GameObject controlGO = Inactive("GameControl");
 		JGameControl control = controlGO.AddComponent<JGameControl>();
 		control.scenarioName = scenarioName;
 		control.saveGamePath = saveGamePath;
 
-		foreach (GameObject go in new GameObject[] { camera, elementsGO, successionGO, researchGO, winGO, areasGO, renderTagGO, editorGO, editAreasGO, controlGO })
+		foreach (GameObject go in new GameObject[] { camera, elementsGO, successionGO, researchGO, winGO, areasGO, renderTagGO, editorGO, editAreasGO, terrainGO, controlGO })
 			go.SetActive(true);
 	}
 

@@ -1966,7 +1966,7 @@ public class JCellData
                     {
                         indices.Add(offset++);
                         x[cy, cx] = offset;
-                        points.Add(new Vector3(cx + 1, waterHeightMap[cy, cx], cy));
+                        points.Add(new Vector3(cx, waterHeightMap[cy, cx], cy));
                         uvs.Add(new Vector2(cy, cx));
                     }
                     else
@@ -2146,6 +2146,7 @@ public class JCellData
         {
             cachedTrees.Clear();
             RemoveAllObjects();
+            renderObjects = null;
         }
         if (this.hasVisibleWater && this.hiResWaterHeightMap == null)
             GenerateHRWaterHeightmap();

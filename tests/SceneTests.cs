@@ -76,20 +76,43 @@ public class SceneTests : IDisposable
 		Assert.False(areas.gameObject.activeSelf);
 	}
 
-	// The brush (hidden by its Start), a main camera looking down, the mouse mid-screen, a terrain.
-	private JEditAreas BrushScene(out Camera camera)
+	// A main camera looking straight down.
+	private Camera MainCamera()
 	{
-		TestScene.LoadSample(false);
 		GameObject cameraGO = New("Main Camera");
 		cameraGO.tag = "MainCamera";
 		cameraGO.transform.localRotation = Quaternion.Euler(90f, 0f, 0f);
-		camera = cameraGO.AddComponent<Camera>();
 		cameraGO.AddComponent<JCamera>();
-		GameObject terrain = New("Terrain");
-		terrain.layer = 8;
-		BoxCollider box = terrain.AddComponent<BoxCollider>();
-		box.center = new Vector3(1280f, 0f, 1280f);
-		box.size = new Vector3(2560f, 2f, 2560f);
+		return cameraGO.AddComponent<Camera>();
+	}
+
+	// The scene's terrain on layer 8, shown by JRenderTerrain.
+	private JRenderTerrain ShownTerrain(int blockSize)
+	{
+		JRenderTerrain terrain = Add<JRenderTerrain>(r =>
+		{
+			r.gameObject.layer = 8;
+			r.gameObject.AddComponent<Terrain>();
+			r.gameObject.AddComponent<TerrainCollider>();
+			r.blockSize = blockSize;
+		});
+		created.Add(Objects(terrain));
+		return terrain;
+	}
+
+	// The parent of the shown objects, buildings, animals and water.
+	private static GameObject Objects(JRenderTerrain terrain)
+	{
+		return (GameObject)typeof(JRenderTerrain).GetField("objects", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(terrain);
+	}
+
+	// The brush (hidden by its Start), a main camera looking down, the mouse mid-screen, the terrain.
+	private JEditAreas BrushScene(out Camera camera)
+	{
+		TestScene.LoadSample(false);
+		Add<JElements>();
+		camera = MainCamera();
+		ShownTerrain(4);
 		Input.mousePosition = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
 
 		GameObject editArea = New("EditArea");
@@ -387,6 +410,7 @@ public class SceneTests : IDisposable
 			e.buildingPrefabs = new[] { house };
 			e.treePrototypes = new[] { New("Boom") };
 			e.objectPrefabs = new[] { thing };
+			e.detailPrototypes = new[] { new DetailPrototype() };
 			e.layerPrototypes = new[] { new JXTEExtraTileLayerPrototype { material = new Material() } };
 		});
 
@@ -403,18 +427,11 @@ public class SceneTests : IDisposable
 		return cell;
 	}
 
-	private readonly float[,,] alpha = new float[64, 64, 4];
-	private readonly JRenderTerrain.DetailMap[] details = { new JRenderTerrain.DetailMap() };
-	private readonly List<TreeInstance> trees = new List<TreeInstance>();
-
-	// Shows the cell at the terrain's origin as a terrain renderer would.
-	private void Show(JCellData cell, GameObject parent)
+	// Runs a frame of the terrain, shown around the camera, and gives the shown objects by name.
+	private static Dictionary<string, GameObject[]> Show(JRenderTerrain terrain)
 	{
-		cell.GenerateHeightmap();
-		cell.PrepareAsyncPart();
-		cell.AddElementsAsyncPart(alpha, details, 0, 0);
-		cell.AddTrees(trees, 0, 0, 128);
-		cell.AddObjects(parent, 0f, 0f, JTerrainData.HORIZONTAL_SCALE);
+		PlayerLoop.RunFrame();
+		return Children(Objects(terrain).transform).GroupBy(t => t.name).ToDictionary(g => g.Key, g => g.Select(t => t.gameObject).ToArray());
 	}
 
 	[Fact]
@@ -426,37 +443,59 @@ public class SceneTests : IDisposable
 		scenario.data.AddBuilding(out buildingCell, new Vector3(600f, 5f, 800f), Quaternion.identity, Vector3.one, JElements.GetBuildingWrapper("Huis"));
 		Assert.Same(cell, buildingCell);
 		cell.AddAnimal(null, EAnimalTypes.FrieseKoe, 12, 52);
-		GameObject parent = New("Terrain");
-		Show(cell, parent);
+		MainCamera().transform.position = new Vector3(1000f, 500f, 1000f);
+		JRenderTerrain terrain = ShownTerrain(4);
+		Dictionary<string, GameObject[]> shown = Show(terrain);
 
+		// The sample's 2 by 2 cells are one block, on the terrain and its collider.
+		TerrainData data = terrain.GetComponent<Terrain>().terrainData;
+		Assert.Same(data, terrain.GetComponent<TerrainCollider>().terrainData);
+		Assert.Equal(new Vector3(2560f, 400f, 2560f), data.size);
 		Assert.True(cell.isVisible);
+		float[,] heights = data.GetHeights(0, 0, 513, 513);
+		Assert.Equal(cell.getHiResHeight(120, 200) / JTerrainData.VERTICAL_SCALE, heights[200, 120]);
+		Assert.Equal(scenario.data.GetCell(1, 1).getHiResHeight(3, 250) / JTerrainData.VERTICAL_SCALE, heights[256 + 250, 256 + 3]);
+		float[,,] alpha = data.GetAlphamaps(0, 0, 128, 128);
 		Assert.Equal(0.5f, alpha[50, 10, 1]);
 		Assert.Equal(0.125f, alpha[50, 11, 3]);
-		Assert.Equal(3, details[0].map[50, 10]);
-		Assert.Equal(0, details[0].map[50, 12]);
-		Assert.Equal(2, trees.Count);
-		Assert.Equal(10.5f / 128f, trees[0].position.x, 5);
-		Assert.Equal(50.5f / 128f, trees[0].position.z, 5);
+		JXTerrainTile sampleTile = scenario.data.GetCell(1, 1).GetVegetationTile(5, 6);
+		Assert.Equal(1f - sampleTile.am0 - sampleTile.am1 - sampleTile.am2, alpha[64 + 6, 64 + 5, 3]);
+		int[,] details = data.GetDetailLayer(0, 0, 128, 128, 0);
+		Assert.Equal(3, details[50, 10]);
+		Assert.Equal(0, details[50, 12]);
+		Assert.Equal(2, data.treeInstances.Length);
+		Assert.Equal(10.5f / 128f, data.treeInstances[0].position.x, 5);
+		Assert.Equal(50.5f / 128f, data.treeInstances[0].position.z, 5);
 
-		Dictionary<string, GameObject> shown = Children(parent.transform).ToDictionary(t => t.name, t => t.gameObject);
-		Assert.Equal(new[] { "Koe(Clone)", "buildings Baksteen", "objects Object", "sticker0:0" }, shown.Keys.OrderBy(n => n, StringComparer.Ordinal).ToArray());
+		Assert.Equal(new[] { "Koe(Clone)", "buildings Baksteen", "objects Object", "sticker0:0", "water 0:0", "water 0:1", "water 1:0" }, shown.Keys.OrderBy(n => n, StringComparer.Ordinal).ToArray());
 		// Both objects are merged into one mesh, in world units.
-		Vector3[] objects = shown["objects Object"].GetComponent<MeshFilter>().sharedMesh.vertices;
+		Vector3[] objects = shown["objects Object"][0].GetComponent<MeshFilter>().sharedMesh.vertices;
 		Assert.Equal(6, objects.Length);
 		Assert.Contains(objects, v => v.x == 210f && v.z == 1010f);
 		Assert.Contains(objects, v => v.x == 230f && v.z == 1010f);
-		Assert.Equal(2 * 25, shown["sticker0:0"].GetComponent<MeshFilter>().sharedMesh.vertexCount);
-		GameObject houses = shown["buildings Baksteen"];
+		Assert.Equal(2 * 25, shown["sticker0:0"][0].GetComponent<MeshFilter>().sharedMesh.vertexCount);
+		GameObject houses = shown["buildings Baksteen"][0];
 		Assert.Equal(12, houses.layer);
 		Assert.Contains(houses.GetComponent<MeshFilter>().sharedMesh.vertices, v => v.Equals(new Vector3(600f, 5f, 800f)));
-		Transform cow = shown["Koe(Clone)"].transform;
+		Transform cow = shown["Koe(Clone)"][0].transform;
 		Assert.Equal(12, cow.GetComponent<JAnimal>().animalData.x);
 		Assert.Equal(250f, cow.position.x);
 		Assert.Equal(1050f, cow.position.z);
+		GameObject water = shown["water 1:0"][0];
+		Assert.Equal(4, water.layer);
+		Assert.Equal(new Vector3(1280f, 0f, 0f), water.transform.position);
+		Assert.Equal(new Vector3(20f, 1f, 20f), water.transform.localScale);
+		Assert.Equal(scenario.data.GetCell(1, 0).MakeWaterMesh().vertices, water.GetComponent<MeshFilter>().sharedMesh.vertices);
 
 		// While the cell is shown a new animal is placed at once.
-		cell.AddAnimal(parent, EAnimalTypes.FrieseKoe, 20, 20);
-		Assert.Equal(5, Children(parent.transform).Length);
+		cell.AddAnimal(Objects(terrain), EAnimalTypes.FrieseKoe, 20, 20);
+		Assert.Equal(2, Show(terrain)["Koe(Clone)"].Length);
+
+		// A changed tile shows its new tree and object the next frame.
+		cell.SetVegetation(12, 50, cell.GetVegetationTile(10, 50));
+		shown = Show(terrain);
+		Assert.Equal(3, data.treeInstances.Length);
+		Assert.Equal(9, shown["objects Object"][0].GetComponent<MeshFilter>().sharedMesh.vertexCount);
 
 		// The export gives the building back in world units.
 		StringWriter text = new StringWriter();
@@ -468,11 +507,59 @@ public class SceneTests : IDisposable
 		writer.Flush();
 		Assert.Equal(5, id);
 		Assert.Contains("<building id=\"5\" name=\"Huis\" position=\"" + JUtil.V3ToStr(new Vector3(600f, 5f, 800f)) + "\"", text.ToString());
+	}
 
-		cell.BecameInvisible();
-		PlayerLoop.RunFrame();
+	// With a block of one cell, the cell the camera leaves is hidden, and freed once hidden long
+	// enough unless it holds unsaved changes.
+	[Fact]
+	public void TerrainFollowsTheCameraAndFreesHiddenCells()
+	{
+		JScenario scenario;
+		JCellData changed = CellScene(out scenario);
+		JCellData cell = scenario.data.GetCell(1, 0);
+		Camera camera = MainCamera();
+		camera.transform.position = new Vector3(600f, 500f, 600f);
+		JRenderTerrain terrain = ShownTerrain(1);
+		Assert.Contains("objects Object", Show(terrain).Keys);
 		Assert.False(cell.isVisible);
-		Assert.Empty(Children(parent.transform));
+		Assert.Equal(Vector3.zero, terrain.transform.position);
+
+		camera.transform.position = new Vector3(1900f, 500f, 600f);
+		Assert.Equal(new[] { "water 1:0" }, Show(terrain).Keys.ToArray());
+		Assert.Equal(new Vector3(1280f, 0f, 0f), terrain.transform.position);
+		Assert.False(changed.isVisible);
+		Assert.True(cell.isVisible);
+
+		camera.transform.position = new Vector3(1900f, 500f, 1900f);
+		Assert.Empty(Show(terrain));
+		Assert.False(cell.isVisible);
+		for (float hidden = Time.time; Time.time < hidden + 61f; )
+			PlayerLoop.RunFrame();
+		Assert.False(cell.isLoaded);
+		Assert.True(changed.isLoaded);
+		Assert.True(scenario.data.GetCell(1, 1).isLoaded);
+	}
+
+	[Fact]
+	public void GrazersOfTheYearAppearOnShownCells()
+	{
+		JScenario scenario;
+		JCellData cell = CellScene(out scenario);
+		const EActionTypes grazing = EActionTypes.BegrazenKoeienIntJaarRond;
+		scenario.actions[grazing] = new JScenario.ActionInfo { action = grazing };
+		JXVegetation vegetation = cell.GetVegetation(30, 20);
+		vegetation.acceptableMeasures = vegetation.acceptableMeasures.Concat(new[] { grazing }).ToArray();
+		for (int x = 20; x < 40; x++)
+			scenario.progress.GetMeasureMap(grazing).GetCell(0, 0).Set(x, 20, (int)grazing & 15);
+		Add<JDoSuccession>();
+		MainCamera();
+		JRenderTerrain terrain = ShownTerrain(4);
+		Assert.False(Show(terrain).ContainsKey("Koe(Clone)"));
+
+		TestScene.RunYear(scenario);
+		GameObject[] cows = Show(terrain)["Koe(Clone)"];
+		Assert.Equal(5, cows.Length);
+		Assert.All(cows, c => Assert.Equal(20, c.GetComponent<JAnimal>().animalData.y));
 	}
 
 	[Fact]
@@ -481,12 +568,10 @@ public class SceneTests : IDisposable
 		JScenario scenario;
 		JCellData cell = CellScene(out scenario);
 		JCellData.BuildingData building = scenario.data.AddBuilding(out _, new Vector3(600f, 5f, 800f), Quaternion.Euler(0f, 90f, 0f), Vector3.one, JElements.GetBuildingWrapper("Huis"));
-		GameObject parent = New("Terrain");
 		JConfig.editHouses = true;
+		MainCamera();
 
-		Show(cell, parent);
-
-		GameObject house = Assert.Single(Children(parent.transform), t => t.name == "Huis(Clone)").gameObject;
+		GameObject house = Assert.Single(Show(ShownTerrain(4))["Huis(Clone)"]);
 		JBuildingHandle handle = house.GetComponent<JBuildingHandle>();
 		Assert.Same(building, handle.data);
 		Assert.Equal("BuildingHandle", house.tag);
@@ -505,7 +590,10 @@ public class SceneTests : IDisposable
 		cell.CopyHeightmap(map, 0, 0);
 		float ditch = map[44 * 4 + 2, 30 * 4 + 2];
 		float land = map[40 * 4 + 2, 30 * 4 + 2];
-		Assert.Contains(cell.MakeWaterMesh().vertices, v => v.x == 30f && v.z == 44f);
+		Vector3[] water = cell.MakeWaterMesh().vertices;
+		Assert.Contains(water, v => v.x == 30f && v.z == 44f);
+		// Each corner of the water is one vertex.
+		Assert.Equal(water.Length, water.Select(v => (v.x, v.z)).Distinct().Count());
 
 		// Filling the ditch (depth 2) raises it by 2 * 0.2 + 1.5 and dries it up.
 		for (int x = 8; x < 64; x++)

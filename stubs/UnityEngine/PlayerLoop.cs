@@ -5,8 +5,9 @@ namespace UnityEngine
 	public static class PlayerLoop
 	{
 		/// <summary>
-		/// Runs one frame on every behaviour of every GameObject active in the hierarchy: Start for
-		/// those that have not started (only enabled ones), then Update, one step of every coroutine,
+		/// Runs one frame, Time.time moved on by Time.deltaTime, on every behaviour of every GameObject
+		/// active in the hierarchy: Start for those that have not started (only enabled ones), then
+		/// Update, one step of every coroutine,
 		/// LateUpdate and OnGUI; then the Destroy calls made so far take effect, and the buttons
 		/// pressed or released this frame (Input.SetMouseButtonDown/Up) are cleared. A behaviour that
 		/// is disabled, deactivated or destroyed during the frame gets no further calls in it; one
