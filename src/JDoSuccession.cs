@@ -516,12 +516,9 @@ public class JDoSuccession : MonoBehaviour {
 
 		yield return 0;
 
-		if (hasProgress) {
-			scenario.RunGameRules(JGameRule.M_BEFORE_SUCCESSION);
-		}
-
 		// Initialize actions
 		if (hasProgress) {
+			scenario.RunGameRules(JGameRule.M_BEFORE_SUCCESSION);
 			foreach(JScenario.ActionInfo info in scenario.actions.Values) {
 				JScenario.ActionGroup grp = info.actionGroup;
 				if (grp != null) {

@@ -67,7 +67,7 @@ public class JRenderTerrain : MonoBehaviour
 		int newX = Mathf.Clamp(Mathf.RoundToInt(ground.x / cellWorld - newSize * 0.5f), 0, data.cWidth - newSize);
 		int newY = Mathf.Clamp(Mathf.RoundToInt(ground.z / cellWorld - newSize * 0.5f), 0, data.cHeight - newSize);
 		if (scenario != shownScenario || newSize != size || newX != blockX || newY != blockY)
-			MoveBlock(scenario, newSize, newX, newY);
+			MoveBlock(scenario, newSize, newX, newY, cellWorld);
 
 		List<TreeInstance> trees = new List<TreeInstance>();
 		int resolution = size * JTerrainData.CELL_SIZE;
@@ -86,7 +86,6 @@ public class JRenderTerrain : MonoBehaviour
 				if (!detailMaps[i].isEmpty)
 					terrainData.SetDetailLayer(offsetX, offsetY, i, detailMaps[i].map);
 			}
-			// The heightmap has 4 samples a tile.
 			cell.CopyHeightmap(heights, offsetX * 4, offsetY * 4);
 			cell.AddTrees(trees, offsetX, offsetY, resolution);
 			cell.AddObjects(objects, worldX, worldY, JTerrainData.HORIZONTAL_SCALE);
@@ -120,9 +119,9 @@ public class JRenderTerrain : MonoBehaviour
 
 	/// <summary>
 	/// Hides the cells that leave the block and gives the Terrain and its collider new data for
-	/// the block of size cells a side at cell (x, y).
+	/// the block of size cells a side at cell (x, y); a cell is cellWorld world units a side.
 	/// </summary>
-	private void MoveBlock(JScenario scenario, int newSize, int x, int y)
+	private void MoveBlock(JScenario scenario, int newSize, int x, int y, float cellWorld)
 	{
 		List<JCellData> block = new List<JCellData>();
 		for (int cy = y; cy < y + newSize; cy++)
@@ -143,10 +142,12 @@ public class JRenderTerrain : MonoBehaviour
 		blockY = y;
 
 		int resolution = size * JTerrainData.CELL_SIZE;
-		float side = resolution * JTerrainData.HORIZONTAL_SCALE;
-		transform.position = new Vector3(x * JTerrainData.CELL_SIZE * JTerrainData.HORIZONTAL_SCALE, 0f, y * JTerrainData.CELL_SIZE * JTerrainData.HORIZONTAL_SCALE);
+		// The heightmap has 4 samples a tile.
+		int samples = resolution * 4 + 1;
+		float side = size * cellWorld;
+		transform.position = new Vector3(x * cellWorld, 0f, y * cellWorld);
 		terrainData = new TerrainData();
-		terrainData.heightmapResolution = resolution * 4 + 1;
+		terrainData.heightmapResolution = samples;
 		terrainData.size = new Vector3(side, JTerrainData.VERTICAL_SCALE, side);
 		terrainData.alphamapResolution = resolution;
 		TreePrototype[] treePrototypes = new TreePrototype[JElements.self.treePrototypes.Length];
@@ -158,7 +159,7 @@ public class JRenderTerrain : MonoBehaviour
 		terrainData.treePrototypes = treePrototypes;
 		terrainData.detailPrototypes = JElements.self.detailPrototypes;
 		terrainData.SetDetailResolution(resolution, 16);
-		heights = new float[resolution * 4 + 1, resolution * 4 + 1];
+		heights = new float[samples, samples];
 		alpha = new float[resolution, resolution, 4];
 		GetComponent<Terrain>().terrainData = terrainData;
 		GetComponent<TerrainCollider>().terrainData = terrainData;

@@ -53,6 +53,19 @@ public class GameTests
 		return scenario.data.GetData(type, x, y);
 	}
 
+	// The sample copied as name into a new scenarios folder, which JConfig then names, with oldText
+	// in its scenario.xml replaced by newText.
+	private static void CopySample(string name, string oldText, string newText)
+	{
+		string folder = TestScene.TempFolder();
+		Directory.CreateDirectory(folder + name);
+		foreach (string file in Directory.GetFiles(Path.Combine(TestScene.root, "scenarios", "Sample")))
+			File.Copy(file, Path.Combine(folder, name, Path.GetFileName(file)));
+		string xml = Path.Combine(folder, name, "scenario.xml");
+		File.WriteAllText(xml, File.ReadAllText(xml).Replace(oldText, newText));
+		JConfig.scenariosPath = folder;
+	}
+
 	private static JGameControl StartGame(string saveGamePath)
 	{
 		return TestScene.Add<JGameControl>(c =>
@@ -307,13 +320,7 @@ public class GameTests
 		Assert.Equal(0, scenario.data.GetAnimalSpecies(96, 80, 0));
 
 		// A scenario with normalsuccession="false": species grow, vegetation stays.
-		string folder = TestScene.TempFolder();
-		Directory.CreateDirectory(folder + "Sample");
-		foreach (string file in Directory.GetFiles(Path.Combine(TestScene.root, "scenarios", "Sample")))
-			File.Copy(file, Path.Combine(folder, "Sample", Path.GetFileName(file)));
-		string xml = Path.Combine(folder, "Sample", "scenario.xml");
-		File.WriteAllText(xml, File.ReadAllText(xml).Replace("normalsuccession=\"true\"", "normalsuccession=\"false\""));
-		JConfig.scenariosPath = folder;
+		CopySample("Sample", "normalsuccession=\"true\"", "normalsuccession=\"false\"");
 		scenario = JScenario.Load("Sample", null, true, false);
 		scenario.progress = new JScenarioProgress(scenario);
 		JGameControl.scenario = scenario;
@@ -510,12 +517,7 @@ public class GameTests
 	[Fact]
 	public void GameRulesRunAtTheirEvents()
 	{
-		string folder = TestScene.TempFolder();
-		Directory.CreateDirectory(folder + "Regels");
-		foreach (string file in Directory.GetFiles(Path.Combine(TestScene.root, "scenarios", "Sample")))
-			File.Copy(file, Path.Combine(folder, "Regels", Path.GetFileName(file)));
-		string xml = Path.Combine(folder, "Regels", "scenario.xml");
-		File.WriteAllText(xml, File.ReadAllText(xml).Replace("</scenario>",
+		CopySample("Regels", "</scenario>",
 			"<gamerule name=\"Onderzoek\" mask=\"1\" script=\"onderzoek = onderzoek + 1;\"/>\n" +
 			"<gamerule name=\"Maatregel\" mask=\"2\" script=\"maatregel = maatregel + 1;\"/>\n" +
 			"<gamerule name=\"Laden\" mask=\"4\" script=\"laden = laden + 1;\"/>\n" +
@@ -525,9 +527,8 @@ public class GameTests
 			"<gamerule name=\"Encyclopedie\" mask=\"32\" script=\"encyclopedie = encyclopedie + 1;\"/>\n" +
 			"<gamerule name=\"Twee\" mask=\"20\" script=\"twee = twee + 1;\"/>\n" +
 			"<gamerule name=\"Eenmalig\" mask=\"16\" script=\"eenmalig = eenmalig + 1;\n_disablerule = true;\"/>\n" +
-			"</scenario>"));
+			"</scenario>");
 		// The counters start at 0 in a savegame, which the game then starts from.
-		JConfig.scenariosPath = folder;
 		JScenario scenario = JScenario.Load("Regels", null, true, false);
 		scenario.progress = new JScenarioProgress(scenario);
 		new EcoScript().ParseBlock(scenario.context, "onderzoek = 0; maatregel = 0; laden = 0; na = 0; voor = 0; volgorde = 0; encyclopedie = 0; twee = 0; eenmalig = 0;").Execute(scenario.context);

@@ -9,9 +9,8 @@ namespace UnityEngine
 		/// Tests every TerrainCollider (its heightmap, see HitTerrain) and BoxCollider on a GameObject
 		/// that is active in the hierarchy and whose layer is in layerMask (bit 1 &lt;&lt; layer); a box
 		/// has its centre and size in the GameObject's local space, moved, turned and scaled by its
-		/// transform. On a hit within maxDistance it
-		/// fills hitInfo with the nearest one and returns true. A ray starting inside a box hits it
-		/// where it leaves.
+		/// transform. On a hit within maxDistance it fills hitInfo with the nearest one and returns
+		/// true. A ray starting inside a box hits it where it leaves.
 		/// </summary>
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
 		{
