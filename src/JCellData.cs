@@ -1975,7 +1975,7 @@ public class JCellData
                     {
                         indices.Add(offset++);
                         x[cy + 1, cx] = offset;
-                        points.Add(new Vector3(cx, waterHeightMap[yo, cx + 1], cy + 1));
+                        points.Add(new Vector3(cx, waterHeightMap[cy + 1, cx], cy + 1));
                         uvs.Add(new Vector2(cy + 1, cx));
                     }
                     else
@@ -1989,7 +1989,7 @@ public class JCellData
                     {
                         indices.Add(offset++);
                         x[yo, cx] = offset;
-                        points.Add(new Vector3(cx, waterHeightMap[yo, cx + 1], yo));
+                        points.Add(new Vector3(cx, waterHeightMap[yo, cx], yo));
                         uvs.Add(new Vector2(yo, cx));
                     }
                     else
@@ -1998,7 +1998,7 @@ public class JCellData
                     {
                         indices.Add(offset++);
                         x[cy + 1, cx + 1] = offset;
-                        points.Add(new Vector3(cx + 1, waterHeightMap[yo, cx + 1], cy + 1));
+                        points.Add(new Vector3(cx + 1, waterHeightMap[cy + 1, cx + 1], cy + 1));
                         uvs.Add(new Vector2(cy + 1, cx + 1));
                     }
                     else
@@ -2007,7 +2007,7 @@ public class JCellData
                     {
                         indices.Add(offset++);
                         x[cy, cx + 1] = offset;
-                        points.Add(new Vector3(cx + 1, waterHeightMap[yo, cx + 1], cy));
+                        points.Add(new Vector3(cx + 1, waterHeightMap[cy, cx + 1], cy));
                         uvs.Add(new Vector2(cy, cx + 1));
                     }
                     else

@@ -82,10 +82,7 @@ public class JRenderTerrain : MonoBehaviour
 				detailMaps[i] = new DetailMap();
 			cell.AddElementsAsyncPart(alpha, detailMaps, offsetX, offsetY);
 			for (int i = 0; i < detailMaps.Length; i++)
-			{
-				if (!detailMaps[i].isEmpty)
-					terrainData.SetDetailLayer(offsetX, offsetY, i, detailMaps[i].map);
-			}
+				terrainData.SetDetailLayer(offsetX, offsetY, i, detailMaps[i].isEmpty ? new int[JTerrainData.CELL_SIZE, JTerrainData.CELL_SIZE] : detailMaps[i].map);
 			cell.CopyHeightmap(heights, offsetX * 4, offsetY * 4);
 			cell.AddTrees(trees, offsetX, offsetY, resolution);
 			cell.AddObjects(objects, worldX, worldY, JTerrainData.HORIZONTAL_SCALE);

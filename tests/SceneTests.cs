@@ -496,6 +496,13 @@ public class SceneTests : IDisposable
 		shown = Show(terrain);
 		Assert.Equal(3, data.treeInstances.Length);
 		Assert.Equal(9, shown["objects Object"][0].GetComponent<MeshFilter>().sharedMesh.vertexCount);
+		Assert.Equal(3, data.GetDetailLayer(12, 50, 1, 1, 0)[0, 0]);
+
+		// Tiles set back to one without details leave no grass.
+		for (int x = 10; x < 13; x++)
+			cell.SetVegetation(x, 50, cell.GetVegetationTile(13, 50));
+		Show(terrain);
+		Assert.Equal(0, data.GetDetailLayer(10, 50, 3, 1, 0).Cast<int>().Sum());
 
 		// The export gives the building back in world units.
 		StringWriter text = new StringWriter();
@@ -592,8 +599,10 @@ public class SceneTests : IDisposable
 		float land = map[40 * 4 + 2, 30 * 4 + 2];
 		Vector3[] water = cell.MakeWaterMesh().vertices;
 		Assert.Contains(water, v => v.x == 30f && v.z == 44f);
-		// Each corner of the water is one vertex.
+		// Each corner of the water is one vertex, at that corner's water level.
 		Assert.Equal(water.Length, water.Select(v => (v.x, v.z)).Distinct().Count());
+		float[,] level = (float[,])typeof(JCellData).GetField("waterHeightMap", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(cell);
+		Assert.All(water, v => Assert.Equal(level[(int)v.z, (int)v.x], v.y));
 
 		// Filling the ditch (depth 2) raises it by 2 * 0.2 + 1.5 and dries it up.
 		for (int x = 8; x < 64; x++)
