@@ -22,6 +22,8 @@ public class JRenderTerrain : MonoBehaviour
 	/// </summary>
 	public int blockSize = 4;
 
+	// Written where a cell has no details; SetDetailLayer only reads it.
+	private static readonly int[,] noDetails = new int[JTerrainData.CELL_SIZE, JTerrainData.CELL_SIZE];
 	private GameObject objects;
 	private TerrainData terrainData;
 	private JScenario shownScenario;
@@ -82,7 +84,7 @@ public class JRenderTerrain : MonoBehaviour
 				detailMaps[i] = new DetailMap();
 			cell.AddElementsAsyncPart(alpha, detailMaps, offsetX, offsetY);
 			for (int i = 0; i < detailMaps.Length; i++)
-				terrainData.SetDetailLayer(offsetX, offsetY, i, detailMaps[i].isEmpty ? new int[JTerrainData.CELL_SIZE, JTerrainData.CELL_SIZE] : detailMaps[i].map);
+				terrainData.SetDetailLayer(offsetX, offsetY, i, detailMaps[i].isEmpty ? noDetails : detailMaps[i].map);
 			cell.CopyHeightmap(heights, offsetX * 4, offsetY * 4);
 			cell.AddTrees(trees, offsetX, offsetY, resolution);
 			cell.AddObjects(objects, worldX, worldY, JTerrainData.HORIZONTAL_SCALE);
