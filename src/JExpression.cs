@@ -132,7 +132,7 @@ public class JExpression
 	static public long ParseCnd(string str, string cnd, JVarContext context, bool checkOnly)
 	{
 		// Callers only pass a cnd already found in str, so pos is never -1 here.
-		int pos = str.IndexOf(cnd);
+		int pos = FindOperator(str, cnd);
 		long left = ParseExpression(str.Substring(0, pos), context, checkOnly);
 		string rightStr = str.Substring(pos + cnd.Length);
 
@@ -195,9 +195,32 @@ public class JExpression
 	}
 
 	/// <summary>
-	/// Splits on the first operator found, in this fixed order: comparisons, then &amp;&amp; and
-	/// ||, then * / + -. An operator checked earlier binds looser, so "a&lt;b&amp;&amp;c" splits at
-	/// '&lt;' and "2*3+4" splits at '*'.
+	/// Last position of op outside () and [], or -1. A '-' at the start or after another operator
+	/// is a sign, not a subtraction.
+	/// </summary>
+	static int FindOperator(string str, string op)
+	{
+		int level = 0;
+		for (int i = str.Length - 1; i >= 0; i--)
+		{
+			if (str[i] == ')' || str[i] == ']')
+				level++;
+			else if (str[i] == '(' || str[i] == '[')
+				level--;
+			else if (level == 0 && string.CompareOrdinal(str, i, op, 0, op.Length) == 0)
+			{
+				string before = str.Substring(0, i).TrimEnd();
+				if (op != "-" || (before.Length > 0 && "+-*/<>=!&|".IndexOf(before[before.Length - 1]) < 0))
+					return i;
+			}
+		}
+		return -1;
+	}
+
+	/// <summary>
+	/// Splits on the last operator outside brackets, checked in this fixed order: ||, &amp;&amp;,
+	/// comparisons, + -, * /. An operator checked earlier binds looser, so "a&lt;b&amp;&amp;c" splits
+	/// at '&amp;&amp;', "2*3+4" splits at '+' and "10-2-3" at its second '-'.
 	/// </summary>
 	static public long ParseExpression(string str, JVarContext context, bool checkOnly)
 	{
@@ -215,42 +238,56 @@ public class JExpression
 			return ParseExpression(val.ToString() + str.Substring(endPos + 1), context, checkOnly);
 		}
 
-		if (str.IndexOf("<=") >= 0)
-			return ParseCnd(str, "<=", context, checkOnly);
-	
-		if (str.IndexOf(">=") >= 0)
-			return ParseCnd(str, ">=", context, checkOnly);
+		if (FindOperator(str, "||") >= 0)
+			return ParseCnd(str, "||", context, checkOnly);
 
-		if (str.IndexOf("==") >= 0)
+		if (FindOperator(str, "&&") >= 0)
+			return ParseCnd(str, "&&", context, checkOnly);
+
+		if (FindOperator(str, "==") >= 0)
 			return ParseCnd(str, "==", context, checkOnly);
 
-		if (str.IndexOf("!=") >= 0)
+		if (FindOperator(str, "!=") >= 0)
 			return ParseCnd(str, "!=", context, checkOnly);
+
+		if (FindOperator(str, "<=") >= 0)
+			return ParseCnd(str, "<=", context, checkOnly);
+	
+		if (FindOperator(str, ">=") >= 0)
+			return ParseCnd(str, ">=", context, checkOnly);
 
 		// Two-character operators are tested before the single '<' and '>', so "<=" is not split
 		// into '<' and a right side starting with '='.
-		if (str.IndexOf("<") >= 0)
+		if (FindOperator(str, "<") >= 0)
 			return ParseCnd(str, "<", context, checkOnly);
 
-		if (str.IndexOf(">") >= 0)
+		if (FindOperator(str, ">") >= 0)
 			return ParseCnd(str, ">", context, checkOnly);
 
-		if (str.IndexOf("&&") >= 0)
-			return ParseCnd(str, "&&", context, checkOnly);
-
-		if (str.IndexOf("||") >= 0)
-			return ParseCnd(str, "||", context, checkOnly);
-
-		int tempPos = str.IndexOf('*');
-		// A '*' or '/' at position 0 is not treated as an operator; only '-' has a leading form,
-		// handled below as negation.
+		int tempPos = FindOperator(str, "+");
 		if (tempPos > 0)
+		{
+			long val = ParseExpression(str.Substring(0, tempPos), context, checkOnly);
+			long val2 = ParseExpression(str.Substring(tempPos + 1), context, checkOnly);
+			return val + val2;
+		}
+		tempPos = FindOperator(str, "-");
+		if (tempPos > 0)
+		{
+			long val = ParseExpression(str.Substring(0, tempPos), context, checkOnly);
+			long val2 = ParseExpression(str.Substring(tempPos + 1), context, checkOnly);
+			return val - val2;
+		}
+		tempPos = FindOperator(str, "*");
+		// A '*' or '/' at position 0 is not treated as an operator; only '-' has a leading form,
+		// handled below as negation. Of '*' and '/' the last one splits, so 2*3/4 is (2*3)/4.
+		if (tempPos > 0 && tempPos > FindOperator(str, "/"))
 		{
 			long val = ParseExpression(str.Substring(0, tempPos), context, checkOnly);
 			long val2 = ParseExpression(str.Substring(tempPos + 1), context, checkOnly);
 			return val * val2;
 		}
-		tempPos = str.IndexOf('/');
+		tempPos = FindOperator(str, "/");
 		if (tempPos > 0)
 		{
 			long val = ParseExpression(str.Substring(0, tempPos), context, checkOnly);
@@ -259,23 +296,9 @@ public class JExpression
 			// toward zero, so 7/2 gives 3.
 			return val2 == 0L ? 9999999999L : val / val2;
 		}
-		tempPos = str.IndexOf('+');
-		if (tempPos > 0)
-		{
-			long val = ParseExpression(str.Substring(0, tempPos), context, checkOnly);
-			long val2 = ParseExpression(str.Substring(tempPos + 1), context, checkOnly);
-			return val + val2;
-		}
-		tempPos = str.IndexOf('-');
-		if (tempPos > 0)
-		{
-			long val = ParseExpression(str.Substring(0, tempPos), context, checkOnly);
-			long val2 = ParseExpression(str.Substring(tempPos + 1), context, checkOnly);
-			return val - val2;
-		}
-		// Reached only when the sole '-' is the first character, for example "-5" evaluates as
-		// -(5).
-		if (tempPos == 0)
+		// Every other '-' is a sign; a leading one negates the rest, for example "-5" evaluates
+		// as -(5).
+		if (str[0] == '-')
 		{
 			long val1 = ParseExpression(str.Substring(1), context, checkOnly);
 			return -val1;

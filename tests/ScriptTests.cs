@@ -49,15 +49,20 @@ public class ScriptTests
 		Assert.Equal(0L, Eval(s, "budget<100000"));
 	}
 
-	// Operators split in a fixed order; an operator found earlier binds looser.
+	// Operators split in a fixed order; an operator found earlier binds looser, equal ones group
+	// from the left, and brackets are split only inside.
 	[Fact]
 	public void ExpressionPrecedenceFollowsSplitOrder()
 	{
 		JScenario s = TestScene.LoadSample(false);
-		Assert.Equal(14L, Eval(s, "2*3+4"));
-		Assert.Equal(10L, Eval(s, "(2*3)+4"));
-		Assert.Equal(11L, Eval(s, "10-2-3"));
+		Assert.Equal(10L, Eval(s, "2*3+4"));
+		Assert.Equal(14L, Eval(s, "2*(3+4)"));
+		Assert.Equal(5L, Eval(s, "10-2-3"));
+		Assert.Equal(-5L, Eval(s, "-2-3"));
+		Assert.Equal(2L, Eval(s, "8/2/2"));
+		Assert.Equal(1L, Eval(s, "2*3/4"));
 		Assert.Equal(5L, Eval(s, "3--2"));
+		Assert.Equal(-6L, Eval(s, "2*-3"));
 		Assert.Equal(-5L, Eval(s, " -5 "));
 		Assert.Equal(3L, Eval(s, "7/2"));
 		Assert.Equal(9999999999L, Eval(s, "1/0"));
@@ -67,7 +72,11 @@ public class ScriptTests
 		Assert.Equal(0L, Eval(s, "3>=4"));
 		Assert.Equal(0L, Eval(s, "2!=2"));
 		Assert.Equal(1L, Eval(s, "1<2==1"));
-		Assert.Equal(1L, Eval(s, "0&&1<2"));
+		Assert.Equal(0L, Eval(s, "0&&1<2"));
+		Assert.Equal(1L, Eval(s, "1<2&&2<3"));
+		Assert.Equal(1L, Eval(s, "1&&(2<3)"));
+		Assert.Equal(1L, Eval(s, "!(1==2)"));
+		Assert.Equal(1L, Eval(s, "1||0&&0"));
 		Assert.Equal(1L, Eval(s, "0||5"));
 		// && and || skip the right side, except when only checking
 		Assert.Equal(0L, Eval(s, "0&&onbekend"));
