@@ -666,6 +666,7 @@ public class JCellData
         int offset = (y << 6) | x;
         int val = ~(1 << (offset & 7));
         successionBitmap[offset >> 3] &= (byte)val;
+        isChanged = true;
         bool anythingElse = true;
         foreach (byte b in successionBitmap)
             if (b != 0)
@@ -677,7 +678,6 @@ public class JCellData
         {
             calculateSuccession = false;
             successionBitmap = null;
-            isChanged = true;
         }
     }
 
@@ -702,12 +702,12 @@ public class JCellData
     }
 
     /// <summary>
-    /// Builds an unloaded cell from a modus byte; hasData stays false here, so Load() starts the
-    /// cell empty until SetModus is called.
+    /// Builds an unloaded cell from a modus byte, as SetModus reads it.
     /// </summary>
     public static JCellData SetupCell(JScenario scenario, byte modus, int x, int y)
     {
         JCellData cd = new JCellData(scenario, x, y);
+        cd.hasData = (modus & 0xf) != NOT_EXIST;
         if ((modus & 0xf) == USE_SAVEGAME_LOC)
         {
             cd.dataInSaveGame = true;
@@ -806,7 +806,7 @@ public class JCellData
     /// </summary>
     public void Load()
     {
-        while (isLoading != null)
+        while (Interlocked.CompareExchange(ref isLoading, Thread.CurrentThread, null) != null)
         {
             if (isLoading == Thread.CurrentThread)
                 throw new Exception("Recursive call of Load for cell " + GetCellName());
@@ -815,181 +815,186 @@ public class JCellData
             Debug.LogError("Is Loading is true!");
             Thread.Sleep(50);
         }
-        isLoading = Thread.CurrentThread;
-        if (!hasData)
+        try
         {
-            InitNoData();
-        }
-        else
-        {
-            string name = (dataInSaveGame ? scenario.saveGamePath : scenario.scenarioPath) + GetCellName();
-            if (File.Exists(name))
+            if (!hasData)
             {
-                data = new Dictionary<EParamTypes, byte[]>();
-                buildings = new Dictionary<string, List<BuildingData>>();
-                speciesData = new SpeciesData[scenario.species.Length];
-                animalSpeciesData = new SpeciesData[scenario.animalSpecies.Length];
-                animals = new List<AnimalData>();
-                successionAnimals = new List<AnimalData>();
-                hasVisibleWater = false;
-                calculateSuccession = false;
-                FileStream file = new FileStream(name, FileMode.Open, FileAccess.Read);
-                BinaryReader br = new BinaryReader(file);
-                if (br.ReadInt64() != JConfig.FILE_VERSION)
-                {
-                    throw new Exception("Wrong version for " + GetCellName());
-                }
-                int dataLength = CELL_SIZE * CELL_SIZE;
-                int heightsLength = (CELL_SIZE + 2) * (CELL_SIZE + 2);
-                // PeekChar returns -1 at end of stream.
-                while (br.PeekChar() >= 0)
-                {
-                    string type = br.ReadString();
-                    int length = br.ReadInt32();
-                    if (type == "animals")
-                    {
-                        for (int i = 0; i < length; i++)
-                        {
-                            AnimalData ad = new AnimalData(this, (EAnimalTypes)br.ReadByte(), br.ReadByte(), br.ReadByte());
-                            animals.Add(ad);
-                        }
-                    }
-                    else if (type == "successionanimals")
-                    {
-                        for (int i = 0; i < length; i++)
-                        {
-                            AnimalData ad = new AnimalData(this, (EAnimalTypes)br.ReadByte(), br.ReadByte(), br.ReadByte());
-                            successionAnimals.Add(ad);
-                        }
-                    }
-                    else if (type == "buildings")
-                    {
-                        for (int i = 0; i < length; i++)
-                        {
-                            BuildingData bd = new BuildingData();
-                            string name2 = br.ReadString();
-                            bd.building = JElements.GetBuildingWrapper(name2);
-                            bd.pos = JIOUtils.ReadVector3(br);
-                            bd.rotation = JIOUtils.ReadQuaternion(br);
-                            bd.scale = JIOUtils.ReadVector3(br);
-                            // Buildings are grouped by material name so that one material's
-                            // instances can be merged into shared meshes.
-                            if (buildings.ContainsKey(bd.building.matName))
-                                buildings[bd.building.matName].Add(bd);
-                            else
-                            {
-                                List<BuildingData> lbd = new List<BuildingData>();
-                                lbd.Add(bd);
-                                buildings.Add(bd.building.matName, lbd);
-                            }
-                        }
-                    }
-                    else if (type == "heights" && length == (heightsLength << 2))
-                    {
-                        heights = JIOUtils.ReadFA(br, heightsLength);
-                    }
-                    else if (type == "water" && length == (heightsLength << 2))
-                    {
-                        waterHeights = JIOUtils.ReadFA(br, heightsLength);
-                    }
-                    else if (type == "adjustedwater" && length == (heightsLength << 2))
-                    {
-                        adjustedWaterHeights = JIOUtils.ReadFA(br, heightsLength);
-                    }
-                    else if (type == "heightmap" && length == 257 * 257 * 4)
-                    {
-                        heightMap = new float[257, 257];
-                        for (int y = 0; y < 257; y++)
-                            for (int x = 0; x < 257; x++)
-                                heightMap[y, x] = br.ReadSingle();
-                    }
-                    else if (type == "waterheightmap" && length == (65 * 65 * 5))
-                    {
-                        waterHeightMap = new float[65, 65];
-                        waterVisibleMap = new bool[65, 65];
-                        for (int y = 0; y <= 64; y++)
-                            for (int x = 0; x <= 64; x++)
-                            {
-                                waterHeightMap[y, x] = br.ReadSingle();
-                                waterVisibleMap[y, x] = br.ReadBoolean();
-                            }
-                        hasVisibleWater = true;
-                    }
-                    else if (type == "special" && length == dataLength)
-                    {
-                        specialMap = br.ReadBytes(dataLength);
-                    }
-                    else if (type == "succession" && length == dataLength)
-                    {
-                        successionMap = br.ReadBytes(dataLength);
-                    }
-                    else if (type == "vegetation" && length == dataLength)
-                    {
-                        vegetationMap = br.ReadBytes(dataLength);
-                    }
-                    else if (type == "variant" && length == dataLength)
-                    {
-                        variantMap = br.ReadBytes(dataLength);
-                    }
-                    else if (type == "successionbitmap" && length == dataLength / 8)
-                    {
-                        successionBitmap = br.ReadBytes(dataLength / 8);
-                        calculateSuccession = true;
-                    }
-                    else if (type == "speciesbitmap" && length == dataLength / 4 + 8)
-                    {
-                        SpeciesData sd = new SpeciesData();
-                        int idx = br.ReadInt32();
-                        sd.count = br.ReadInt32();
-                        sd.bitmap = br.ReadBytes(dataLength / 4);
-                        if (idx >= speciesData.Length)
-                            ResizeSpeciesDataArray(idx);
-                        speciesData[idx] = sd;
-                    }
-                    else if (type == "animalspeciesbitmap" && length == dataLength / 2 + 8)
-                    {
-                        SpeciesData sd = new SpeciesData();
-                        int idx = br.ReadInt32();
-                        sd.count = br.ReadInt32();
-                        sd.bitmap = br.ReadBytes(dataLength / 2);
-                        if (idx >= animalSpeciesData.Length)
-                            ResizeAnimalSpeciesDataArray(idx);
-                        animalSpeciesData[idx] = sd;
-                    }
-                    else if (type.StartsWith("targetmap") && length == dataLength / 8)
-                    {
-                        // The digits after "targetmap" give the slot, as written by SaveIfNeeded.
-                        int idx = int.Parse(type.Substring(9));
-                        if (targetMaps == null) targetMaps = new byte[TARGET_MAP_COUNT][];
-                        targetMaps[idx] = br.ReadBytes(dataLength / 8);
-                    }
-                    else if (type.GetParamType() != EParamTypes.UNDEFINED && length == dataLength)
-                    {
-                        data.Add(type.GetParamType(), br.ReadBytes(dataLength));
-                    }
-                    else
-                    {
-                        Debug.LogError("Unknown type '" + type + "'");
-                        br.ReadBytes(length);
-                    }
-                }
-                br.Close();
-                file.Close();
-                isLoaded = true;
-                lastRendered = localTime;
+                InitNoData();
             }
             else
             {
-                Debug.LogError("No file for cell " + xIndex + ", " + yIndex);
-                InitNoData();
+                string name = (dataInSaveGame ? scenario.saveGamePath : scenario.scenarioPath) + GetCellName();
+                if (File.Exists(name))
+                {
+                    data = new Dictionary<EParamTypes, byte[]>();
+                    buildings = new Dictionary<string, List<BuildingData>>();
+                    speciesData = new SpeciesData[scenario.species.Length];
+                    animalSpeciesData = new SpeciesData[scenario.animalSpecies.Length];
+                    animals = new List<AnimalData>();
+                    successionAnimals = new List<AnimalData>();
+                    hasVisibleWater = false;
+                    calculateSuccession = false;
+                    using FileStream file = new FileStream(name, FileMode.Open, FileAccess.Read);
+                    BinaryReader br = new BinaryReader(file);
+                    if (br.ReadInt64() != JConfig.FILE_VERSION)
+                    {
+                        throw new Exception("Wrong version for " + GetCellName());
+                    }
+                    int dataLength = CELL_SIZE * CELL_SIZE;
+                    int heightsLength = (CELL_SIZE + 2) * (CELL_SIZE + 2);
+                    // PeekChar returns -1 at end of stream.
+                    while (br.PeekChar() >= 0)
+                    {
+                        string type = br.ReadString();
+                        int length = br.ReadInt32();
+                        if (type == "animals")
+                        {
+                            for (int i = 0; i < length; i++)
+                            {
+                                AnimalData ad = new AnimalData(this, (EAnimalTypes)br.ReadByte(), br.ReadByte(), br.ReadByte());
+                                animals.Add(ad);
+                            }
+                        }
+                        else if (type == "successionanimals")
+                        {
+                            for (int i = 0; i < length; i++)
+                            {
+                                AnimalData ad = new AnimalData(this, (EAnimalTypes)br.ReadByte(), br.ReadByte(), br.ReadByte());
+                                successionAnimals.Add(ad);
+                            }
+                        }
+                        else if (type == "buildings")
+                        {
+                            for (int i = 0; i < length; i++)
+                            {
+                                BuildingData bd = new BuildingData();
+                                string name2 = br.ReadString();
+                                bd.building = JElements.GetBuildingWrapper(name2);
+                                bd.pos = JIOUtils.ReadVector3(br);
+                                bd.rotation = JIOUtils.ReadQuaternion(br);
+                                bd.scale = JIOUtils.ReadVector3(br);
+                                // Buildings are grouped by material name so that one material's
+                                // instances can be merged into shared meshes.
+                                if (buildings.ContainsKey(bd.building.matName))
+                                    buildings[bd.building.matName].Add(bd);
+                                else
+                                {
+                                    List<BuildingData> lbd = new List<BuildingData>();
+                                    lbd.Add(bd);
+                                    buildings.Add(bd.building.matName, lbd);
+                                }
+                            }
+                        }
+                        else if (type == "heights" && length == (heightsLength << 2))
+                        {
+                            heights = JIOUtils.ReadFA(br, heightsLength);
+                        }
+                        else if (type == "water" && length == (heightsLength << 2))
+                        {
+                            waterHeights = JIOUtils.ReadFA(br, heightsLength);
+                        }
+                        else if (type == "adjustedwater" && length == (heightsLength << 2))
+                        {
+                            adjustedWaterHeights = JIOUtils.ReadFA(br, heightsLength);
+                        }
+                        else if (type == "heightmap" && length == 257 * 257 * 4)
+                        {
+                            heightMap = new float[257, 257];
+                            for (int y = 0; y < 257; y++)
+                                for (int x = 0; x < 257; x++)
+                                    heightMap[y, x] = br.ReadSingle();
+                        }
+                        else if (type == "waterheightmap" && length == (65 * 65 * 5))
+                        {
+                            waterHeightMap = new float[65, 65];
+                            waterVisibleMap = new bool[65, 65];
+                            for (int y = 0; y <= 64; y++)
+                                for (int x = 0; x <= 64; x++)
+                                {
+                                    waterHeightMap[y, x] = br.ReadSingle();
+                                    waterVisibleMap[y, x] = br.ReadBoolean();
+                                }
+                            hasVisibleWater = true;
+                        }
+                        else if (type == "special" && length == dataLength)
+                        {
+                            specialMap = br.ReadBytes(dataLength);
+                        }
+                        else if (type == "succession" && length == dataLength)
+                        {
+                            successionMap = br.ReadBytes(dataLength);
+                        }
+                        else if (type == "vegetation" && length == dataLength)
+                        {
+                            vegetationMap = br.ReadBytes(dataLength);
+                        }
+                        else if (type == "variant" && length == dataLength)
+                        {
+                            variantMap = br.ReadBytes(dataLength);
+                        }
+                        else if (type == "successionbitmap" && length == dataLength / 8)
+                        {
+                            successionBitmap = br.ReadBytes(dataLength / 8);
+                            calculateSuccession = true;
+                        }
+                        else if (type == "speciesbitmap" && length == dataLength / 4 + 8)
+                        {
+                            SpeciesData sd = new SpeciesData();
+                            int idx = br.ReadInt32();
+                            sd.count = br.ReadInt32();
+                            sd.bitmap = br.ReadBytes(dataLength / 4);
+                            if (idx >= speciesData.Length)
+                                ResizeSpeciesDataArray(idx);
+                            speciesData[idx] = sd;
+                        }
+                        else if (type == "animalspeciesbitmap" && length == dataLength / 2 + 8)
+                        {
+                            SpeciesData sd = new SpeciesData();
+                            int idx = br.ReadInt32();
+                            sd.count = br.ReadInt32();
+                            sd.bitmap = br.ReadBytes(dataLength / 2);
+                            if (idx >= animalSpeciesData.Length)
+                                ResizeAnimalSpeciesDataArray(idx);
+                            animalSpeciesData[idx] = sd;
+                        }
+                        else if (type.StartsWith("targetmap") && length == dataLength / 8)
+                        {
+                            // The digits after "targetmap" give the slot, as written by SaveIfNeeded.
+                            int idx = int.Parse(type.Substring(9));
+                            if (targetMaps == null) targetMaps = new byte[TARGET_MAP_COUNT][];
+                            targetMaps[idx] = br.ReadBytes(dataLength / 8);
+                        }
+                        else if (type.GetParamType() != EParamTypes.UNDEFINED && length == dataLength)
+                        {
+                            data.Add(type.GetParamType(), br.ReadBytes(dataLength));
+                        }
+                        else
+                        {
+                            Debug.LogError("Unknown type '" + type + "'");
+                            br.ReadBytes(length);
+                        }
+                    }
+                    br.Close();
+                    file.Close();
+                    isLoaded = true;
+                    lastRendered = localTime;
+                }
+                else
+                {
+                    Debug.LogError("No file for cell " + xIndex + ", " + yIndex);
+                    InitNoData();
+                }
+            }
+            // Target maps are only meaningful alongside succession; without it they are discarded.
+            if (!calculateSuccession)
+            {
+                targetMaps = null;
             }
         }
-        // Target maps are only meaningful alongside succession; without it they are discarded.
-        if (!calculateSuccession)
+        finally
         {
-            targetMaps = null;
+            isLoading = null;
         }
-		isLoading = null;
     }
 
     public string GetCellName()

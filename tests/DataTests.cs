@@ -203,8 +203,11 @@ public class DataTests
 		d.cells[1].ClearNeedCalculateSuccession();
 		string saved = CopySample("Saved");
 		d.Save(saved.TrimEnd(sep), true);
-		JTerrainData r = Load("Saved", false).data;
+		JScenario rs = Load("Saved", false);
+		JTerrainData r = rs.data;
 		Assert.Equal(12.5f, r.GetHeight(70, 10));
+		// A cell set up from its modus byte reads its file.
+		Assert.Equal(12.5f, JCellData.SetupCell(rs, r.cells[1].GetModus(), 1, 0).GetHeight(6, 10));
 		Assert.Equal(11f, r.GetWaterHeight(70, 10));
 		Assert.Equal(5, r.GetSpecial(30, 50));
 		Assert.Equal(77, r.GetData(EParamTypes.Extra2, 100, 100));
@@ -213,6 +216,10 @@ public class DataTests
 		Assert.Equal("Bos", r.GetVegetation(100, 100, out variant).name);
 		Assert.Equal(1, variant);
 		Assert.True(r.NeedCalculateSuccession(2, 60));
+		// One cleared point is a change, so the cell keeps it rather than reloading its file.
+		r.cells[0].ClearNeedCalculateSuccession(2, 60);
+		r.cells[0].TryRelease();
+		Assert.False(r.NeedCalculateSuccession(2, 60));
 		Assert.True(r.CheckTargetMapAt(3, 2, 60));
 		Assert.Equal(new byte[] { 17, 1, 17, 17 }, Array.ConvertAll(r.cells, c => c.GetModus()));
 		Assert.False(r.NeedCalculateSuccession(70, 10));
@@ -251,6 +258,8 @@ public class DataTests
 		}
 		Assert.Contains("Unknown type 'bogus'", errors.ToString());
 		Assert.Contains("No file for cell 1, 1", errors.ToString());
+		Assert.Contains("Wrong version for cell0001.dat", Assert.Throws<Exception>(() => d.GetHeight(10, 100)).Message);
+		// A failed load leaves the cell free to be loaded again.
 		Assert.Contains("Wrong version for cell0001.dat", Assert.Throws<Exception>(() => d.GetHeight(10, 100)).Message);
 		using (FileStream f = new FileStream(dir + "terrain.dat", FileMode.Open))
 			f.WriteByte(2);
