@@ -15,7 +15,7 @@ public class JDisplayArea : MonoBehaviour {
 	public void SetupData(JTerrainData data, JAreaMapCell mapCell, int cx, int cy) {
 		mapCell.GenerateMeshShowOnePlus(data.GetCell(cx, cy), mesh);
 		// Destroying only this component keeps the GameObject, its MeshFilter and the generated
-		// mesh alive; the areas array then holds a destroyed reference.
+		// mesh alive until Cleanup; the areas array then holds a destroyed reference.
 		Destroy(this);
 	}
 	
@@ -79,8 +79,10 @@ public class JDisplayAreas : MonoBehaviour {
 		// Destroy is deferred to frame end, so iterating the children while destroying them is
 		// allowed.
 		foreach(Transform t in self.transform) {
+			Destroy(t.GetComponent<MeshFilter>().sharedMesh);
 			Destroy(t.gameObject);
 		}
+		Destroy(self.mat);
 		self.areas = null;
 		self.gameObject.SetActive(false);
 	}

@@ -73,6 +73,7 @@ public class JRenderTag : MonoBehaviour
 		// restore the Active RenderTexture
 		RenderTexture.active = activeRenderTexture;
 		// release the temporarily created RenderTexture
+		self.renderCamera.targetTexture = null;
 		RenderTexture.ReleaseTemporary(tempRt);
 		// release 
 		tempRt = null;

@@ -88,7 +88,7 @@ public class JTerrainData
 			text = scenario.scenarioPath;
 		}
 		text += "terrain.dat";
-		FileStream input = new FileStream(text, FileMode.Open);
+		using FileStream input = new FileStream(text, FileMode.Open);
 		BinaryReader binaryReader = new BinaryReader(input);
 		// The file starts with a 64-bit version number; any other value stops the load before the
 		// size is read.
@@ -126,7 +126,7 @@ public class JTerrainData
 	/// </summary>
 	public void Save(string path, bool saveAllCells)
 	{
-		FileStream output = new FileStream(path + Path.DirectorySeparatorChar + "terrain.dat", FileMode.Create);
+		using FileStream output = new FileStream(path + Path.DirectorySeparatorChar + "terrain.dat", FileMode.Create);
 		BinaryWriter binaryWriter = new BinaryWriter(output);
 		binaryWriter.Write(JConfig.FILE_VERSION);
 		binaryWriter.Write(this.width);

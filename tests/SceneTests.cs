@@ -73,6 +73,7 @@ public class SceneTests : IDisposable
 		JDisplayAreas.Cleanup();
 		PlayerLoop.RunFrame();
 		Assert.Empty(Children(areas.transform));
+		Assert.True(mesh == null);
 		Assert.False(areas.gameObject.activeSelf);
 	}
 
