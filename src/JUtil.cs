@@ -1,3 +1,5 @@
+using System.Globalization;
+
 public static class JUtil  {
 
 	/// <summary>
@@ -5,7 +7,7 @@ public static class JUtil  {
 	/// </summary>
 	public static string				V3ToStr( UnityEngine.Vector3 v )
 	{
-		return v.x + "," + v.y + "," + v.z;
+		return v.x.ToString(CultureInfo.InvariantCulture) + "," + v.y.ToString(CultureInfo.InvariantCulture) + "," + v.z.ToString(CultureInfo.InvariantCulture);
 	}
 
 	/// <summary>
@@ -18,9 +20,9 @@ public static class JUtil  {
 		string[] coords = s.Split(',');
 		
 		// Needs at least three parts; fewer throws, and extras are ignored.
-		result.x = float.Parse( coords[0] );
-		result.y = float.Parse( coords[1] );
-		result.z = float.Parse( coords[2] );
+		result.x = float.Parse( coords[0], CultureInfo.InvariantCulture );
+		result.y = float.Parse( coords[1], CultureInfo.InvariantCulture );
+		result.z = float.Parse( coords[2], CultureInfo.InvariantCulture );
 		
 		return result;
 	}

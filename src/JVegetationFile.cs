@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System;
 using System.Text;
+using System.Globalization;
 
 /// <summary>
 /// Reads and writes elements.xml for a scenario. Each loader is entered with the reader on its
@@ -53,9 +54,9 @@ public static class JVegetationFile {
         JXTerrainTile tile = new JXTerrainTile();
         // The three splat amounts are required. A missing attribute makes float.Parse throw and
         // stops the whole load.
-        tile.am0 = float.Parse(reader.GetAttribute("splat0"));
-        tile.am1 = float.Parse(reader.GetAttribute("splat1"));
-        tile.am2 = float.Parse(reader.GetAttribute("splat2"));
+        tile.am0 = float.Parse(reader.GetAttribute("splat0"), CultureInfo.InvariantCulture);
+        tile.am1 = float.Parse(reader.GetAttribute("splat1"), CultureInfo.InvariantCulture);
+        tile.am2 = float.Parse(reader.GetAttribute("splat2"), CultureInfo.InvariantCulture);
 
         // Stays at -1 when no detail matches, so detailCounts then has length 0.
         int maxDetailIndex = -1;
@@ -78,9 +79,9 @@ public static class JVegetationFile {
 
                 if (nType == XmlNodeType.Element && reader.Name.ToLower() == "tree") {
                     JXTerrainTileTreeData tree = new JXTerrainTileTreeData();
-                    tree.x = float.Parse(reader.GetAttribute("x"));
-                    tree.y = float.Parse(reader.GetAttribute("y"));
-                    tree.r = float.Parse(reader.GetAttribute("r"));
+                    tree.x = float.Parse(reader.GetAttribute("x"), CultureInfo.InvariantCulture);
+                    tree.y = float.Parse(reader.GetAttribute("y"), CultureInfo.InvariantCulture);
+                    tree.r = float.Parse(reader.GetAttribute("r"), CultureInfo.InvariantCulture);
 
                     // A tree is looked up by prototype name, not by the stored index, so a file
                     // still loads after the prototype list has been reordered. A tree with an
@@ -95,20 +96,20 @@ public static class JVegetationFile {
                         tree.prototypeIndex = prototypeIndex;
                         // Size and colour attributes are parsed only for matched trees, so they
                         // are only required on those.
-                        tree.minHeight = float.Parse(reader.GetAttribute("minHeight"));
-                        tree.maxHeight = float.Parse(reader.GetAttribute("maxHeight"));
-                        tree.minWidthVariance = float.Parse(reader.GetAttribute("minWidthVariance"));
-                        tree.maxWidthVariance = float.Parse(reader.GetAttribute("maxWidthVariance"));
+                        tree.minHeight = float.Parse(reader.GetAttribute("minHeight"), CultureInfo.InvariantCulture);
+                        tree.maxHeight = float.Parse(reader.GetAttribute("maxHeight"), CultureInfo.InvariantCulture);
+                        tree.minWidthVariance = float.Parse(reader.GetAttribute("minWidthVariance"), CultureInfo.InvariantCulture);
+                        tree.maxWidthVariance = float.Parse(reader.GetAttribute("maxWidthVariance"), CultureInfo.InvariantCulture);
                         tree.colorFrom = JStringUtils.StringToColor(reader.GetAttribute("fromColour"));
                         tree.colorTo = JStringUtils.StringToColor(reader.GetAttribute("toColour"));
                         trees.Add(tree);
                     }
                 } else if (nType == XmlNodeType.Element && reader.Name.ToLower() == "object") {
                     JXTerrainTileObjectData obj = new JXTerrainTileObjectData();
-                    obj.x = float.Parse(reader.GetAttribute("x"));
-                    obj.y = float.Parse(reader.GetAttribute("y"));
-                    obj.r = float.Parse(reader.GetAttribute("r"));
-                    obj.angle = float.Parse(reader.GetAttribute("angle"));
+                    obj.x = float.Parse(reader.GetAttribute("x"), CultureInfo.InvariantCulture);
+                    obj.y = float.Parse(reader.GetAttribute("y"), CultureInfo.InvariantCulture);
+                    obj.r = float.Parse(reader.GetAttribute("r"), CultureInfo.InvariantCulture);
+                    obj.angle = float.Parse(reader.GetAttribute("angle"), CultureInfo.InvariantCulture);
                     int index = -1;
                     string objectName = reader.GetAttribute("name");
                     if (objectName != null) {
@@ -118,10 +119,10 @@ public static class JVegetationFile {
                     }
                     if (index >= 0) {
                         obj.index = index;
-                        obj.minHeight = float.Parse(reader.GetAttribute("minHeight"));
-                        obj.maxHeight = float.Parse(reader.GetAttribute("maxHeight"));
-                        obj.minWidthVariance = float.Parse(reader.GetAttribute("minWidthVariance"));
-                        obj.maxWidthVariance = float.Parse(reader.GetAttribute("maxWidthVariance"));
+                        obj.minHeight = float.Parse(reader.GetAttribute("minHeight"), CultureInfo.InvariantCulture);
+                        obj.maxHeight = float.Parse(reader.GetAttribute("maxHeight"), CultureInfo.InvariantCulture);
+                        obj.minWidthVariance = float.Parse(reader.GetAttribute("minWidthVariance"), CultureInfo.InvariantCulture);
+                        obj.maxWidthVariance = float.Parse(reader.GetAttribute("maxWidthVariance"), CultureInfo.InvariantCulture);
                         objects.Add(obj);
                     }
                 } else if (nType == XmlNodeType.Element && reader.Name.ToLower() == "detail") {
@@ -257,7 +258,7 @@ public static class JVegetationFile {
         if (step.action == EActionTypes.UNDEFINED) {
             step.action = EActionTypes.GeenActie;
         }
-        step.chance = float.Parse(reader.GetAttribute("chance"));
+        step.chance = float.Parse(reader.GetAttribute("chance"), CultureInfo.InvariantCulture);
         step.newVegetation = int.Parse(reader.GetAttribute("goto"));
 
         if (!reader.IsEmptyElement) {
@@ -287,7 +288,7 @@ public static class JVegetationFile {
         JXVegetation.ParamChange change = new JXVegetation.ParamChange();
 
         change.action = EnumExtensions.GetActionType(reader.GetAttribute("action"));
-        change.chance = float.Parse(reader.GetAttribute("chance"));
+        change.chance = float.Parse(reader.GetAttribute("chance"), CultureInfo.InvariantCulture);
 
         if (!reader.IsEmptyElement) {
             while (reader.Read()) {
@@ -460,7 +461,7 @@ public static class JVegetationFile {
         if (JConfig.LOAD_THUMBNAILS) {
             // Creating the stream truncates icons.dat before any offsets are written, so offsets
             // start at 0.
-            imageStream = new FileStream(scenario.scenarioPath + "icons.dat", FileMode.Create);
+            imageStream = new FileStream(path + Path.DirectorySeparatorChar + "icons.dat", FileMode.Create);
         }
 
         int offset = 0;
@@ -511,7 +512,7 @@ public static class JVegetationFile {
                         case 1:
                             writer.WriteStartElement("step");
                             writer.WriteAttributeString("action", step.action.ToString());
-                            writer.WriteAttributeString("chance", step.chance.ToString());
+                            writer.WriteAttributeString("chance", step.chance.ToString(CultureInfo.InvariantCulture));
                             writer.WriteAttributeString("goto", step.newVegetation.ToString());
 
                             foreach (JXVegetation.ParamCondition condition in step.conditions) {
@@ -537,7 +538,7 @@ public static class JVegetationFile {
                                         writer.WriteAttributeString("action", step.action.ToString());
                                     }
                                 }
-                                writer.WriteAttributeString("chance", step.chance.ToString());
+                                writer.WriteAttributeString("chance", step.chance.ToString(CultureInfo.InvariantCulture));
                                 writer.WriteAttributeString("target", step.newVegetation.ToString());
 
                                 foreach (JXVegetation.ParamCondition condition in step.conditions) {
@@ -559,7 +560,7 @@ public static class JVegetationFile {
                         case 1:
                             writer.WriteStartElement("change");
                             writer.WriteAttributeString("action", change.action.ToString());
-                            writer.WriteAttributeString("chance", change.chance.ToString());
+                            writer.WriteAttributeString("chance", change.chance.ToString(CultureInfo.InvariantCulture));
 
                             foreach (JXVegetation.ParamDelta delta in change.deltas) {
                                 writer.WriteStartElement("delta");
@@ -590,7 +591,7 @@ public static class JVegetationFile {
                                 writer.WriteAttributeString("low", delta.minRange.ToString());
                                 writer.WriteAttributeString("high", delta.maxRange.ToString());
                                 writer.WriteAttributeString("delta", delta.delta.ToString());
-                                writer.WriteAttributeString("chance", change.chance.ToString());
+                                writer.WriteAttributeString("chance", change.chance.ToString(CultureInfo.InvariantCulture));
                                 writer.WriteEndElement();
                             }
                             break;
@@ -599,9 +600,9 @@ public static class JVegetationFile {
 
                 foreach (JXTerrainTile tile in vegetation.tiles) {
                     writer.WriteStartElement("tile");
-                    writer.WriteAttributeString("splat0", tile.am0.ToString());
-                    writer.WriteAttributeString("splat1", tile.am1.ToString());
-                    writer.WriteAttributeString("splat2", tile.am2.ToString());
+                    writer.WriteAttributeString("splat0", tile.am0.ToString(CultureInfo.InvariantCulture));
+                    writer.WriteAttributeString("splat1", tile.am1.ToString(CultureInfo.InvariantCulture));
+                    writer.WriteAttributeString("splat2", tile.am2.ToString(CultureInfo.InvariantCulture));
 
                     // The image element is written empty, with offset and length only. Offset adds
                     // up the byte lengths of the PNGs written before it.
@@ -626,33 +627,33 @@ public static class JVegetationFile {
 
                     foreach (JXTerrainTileTreeData tree in tile.trees) {
                         writer.WriteStartElement("tree");
-                        writer.WriteAttributeString("x", tree.x.ToString());
-                        writer.WriteAttributeString("y", tree.y.ToString());
-                        writer.WriteAttributeString("r", tree.r.ToString());
+                        writer.WriteAttributeString("x", tree.x.ToString(CultureInfo.InvariantCulture));
+                        writer.WriteAttributeString("y", tree.y.ToString(CultureInfo.InvariantCulture));
+                        writer.WriteAttributeString("r", tree.r.ToString(CultureInfo.InvariantCulture));
                         writer.WriteAttributeString("prototypeName", tree.GetName());
                         // Load matches trees by prototypeName, so the prototype index is only
                         // informative.
                         writer.WriteAttributeString("prototype", tree.prototypeIndex.ToString());
-                        writer.WriteAttributeString("minHeight", tree.minHeight.ToString());
-                        writer.WriteAttributeString("maxHeight", tree.maxHeight.ToString());
-                        writer.WriteAttributeString("minWidthVariance", tree.minWidthVariance.ToString());
-                        writer.WriteAttributeString("maxWidthVariance", tree.maxWidthVariance.ToString());
+                        writer.WriteAttributeString("minHeight", tree.minHeight.ToString(CultureInfo.InvariantCulture));
+                        writer.WriteAttributeString("maxHeight", tree.maxHeight.ToString(CultureInfo.InvariantCulture));
+                        writer.WriteAttributeString("minWidthVariance", tree.minWidthVariance.ToString(CultureInfo.InvariantCulture));
+                        writer.WriteAttributeString("maxWidthVariance", tree.maxWidthVariance.ToString(CultureInfo.InvariantCulture));
                         writer.WriteAttributeString("fromColour", JStringUtils.ColorToString(tree.colorFrom));
                         writer.WriteAttributeString("toColour", JStringUtils.ColorToString(tree.colorTo));
                         writer.WriteEndElement();
                     }
                     foreach (JXTerrainTileObjectData obj in tile.objects) {
                         writer.WriteStartElement("object");
-                        writer.WriteAttributeString("x", obj.x.ToString());
-                        writer.WriteAttributeString("y", obj.y.ToString());
-                        writer.WriteAttributeString("r", obj.r.ToString());
-                        writer.WriteAttributeString("angle", obj.angle.ToString());
+                        writer.WriteAttributeString("x", obj.x.ToString(CultureInfo.InvariantCulture));
+                        writer.WriteAttributeString("y", obj.y.ToString(CultureInfo.InvariantCulture));
+                        writer.WriteAttributeString("r", obj.r.ToString(CultureInfo.InvariantCulture));
+                        writer.WriteAttributeString("angle", obj.angle.ToString(CultureInfo.InvariantCulture));
                         writer.WriteAttributeString("name", obj.GetName());
                         writer.WriteAttributeString("objectIndex", obj.index.ToString());
-                        writer.WriteAttributeString("minHeight", obj.minHeight.ToString());
-                        writer.WriteAttributeString("maxHeight", obj.maxHeight.ToString());
-                        writer.WriteAttributeString("minWidthVariance", obj.minWidthVariance.ToString());
-                        writer.WriteAttributeString("maxWidthVariance", obj.maxWidthVariance.ToString());
+                        writer.WriteAttributeString("minHeight", obj.minHeight.ToString(CultureInfo.InvariantCulture));
+                        writer.WriteAttributeString("maxHeight", obj.maxHeight.ToString(CultureInfo.InvariantCulture));
+                        writer.WriteAttributeString("minWidthVariance", obj.minWidthVariance.ToString(CultureInfo.InvariantCulture));
+                        writer.WriteAttributeString("maxWidthVariance", obj.maxWidthVariance.ToString(CultureInfo.InvariantCulture));
                         writer.WriteEndElement();
                     }
 

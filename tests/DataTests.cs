@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using UnityEngine;
@@ -29,6 +30,21 @@ public class DataTests
 			scenario.progress = new JScenarioProgress(scenario);
 		JGameControl.scenario = scenario;
 		return scenario;
+	}
+
+	// Runs the action under a culture with a decimal comma.
+	static void InDutch(Action action)
+	{
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("nl-NL");
+		try
+		{
+			action();
+		}
+		finally
+		{
+			CultureInfo.CurrentCulture = culture;
+		}
 	}
 
 	static List<string> Collect(Action<JTerrainData.DProcessCellData> process)
@@ -316,7 +332,8 @@ public class DataTests
 				e.layerPrototypes = new[] { new JXTEExtraTileLayerPrototype { material = new Material { name = "Zand" } }, new JXTEExtraTileLayerPrototype { material = new Material { name = "Modder" } } };
 			});
 			string dir = CopySample("Veg");
-			JScenario s = Load("Veg", false);
+			JScenario s = null;
+			InDutch(() => s = Load("Veg", false));
 			JXTerrainTile tile = s.successions[1].vegetation[2].tiles[1];
 			tile.trees = new[] { new JXTerrainTileTreeData { prototypeIndex = 1, x = 0.25f, y = 0.5f, r = 0.1f, minHeight = 1f, maxHeight = 2.5f, minWidthVariance = 0.5f, maxWidthVariance = 0.75f, colorFrom = new Color(0.1f, 0.2f, 0.3f, 1f), colorTo = new Color(0.4f, 0.5f, 0.6f, 0.7f) } };
 			tile.objects = new[] { new JXTerrainTileObjectData { index = 1, x = 0.3f, y = 0.6f, r = 0.2f, angle = 45f, minHeight = 1f, maxHeight = 3f, minWidthVariance = 0.1f, maxWidthVariance = 0.2f } };
@@ -331,16 +348,23 @@ public class DataTests
 			Assert.Contains("   C VoedselRijkdom 101 255\n", before);
 			Assert.Contains(" V 3 Bos RGBA(47, 95, 47, 255) True m Kappen\n  P AanwezigheidDoodHout 100 200\n  St Kappen 1 0\n", before);
 			Assert.Contains("  Ch PlaggenDreggen 1\n   D VoedselRijkdom -60 10 200\n", before);
-			JVegetationFile.Save(dir.TrimEnd(sep), s);
+			InDutch(() => JVegetationFile.Save(dir.TrimEnd(sep), s));
 			JXSuccession[] loaded = JVegetationFile.Load(s);
 			Assert.Equal(before, Describe(loaded));
 			JXVegetation carr = loaded[1].vegetation[2];
 			Assert.Same(loaded[1], carr.succession);
 			Assert.Same(carr, carr.tiles[1].vegetation);
+			// Saved elsewhere, the icons go beside that elements.xml.
+			string other = TestScene.TempFolder();
+			JConfig.LOAD_THUMBNAILS = true;
+			JVegetationFile.Save(other.TrimEnd(sep), s);
+			Assert.True(File.Exists(other + "icons.dat"));
+			Assert.False(File.Exists(dir + "icons.dat"));
 		}
 		finally
 		{
 			JElements.self = previous;
+			JConfig.LOAD_THUMBNAILS = false;
 		}
 	}
 
@@ -385,8 +409,11 @@ public class DataTests
 	public void UtilConversionsAreInversePairs()
 	{
 		Vector3 v = new Vector3(1.5f, -2.25f, 300f);
-		Assert.Equal("1.5,-2.25,300", JUtil.V3ToStr(v));
-		Assert.Equal(v, JUtil.StrToV3(JUtil.V3ToStr(v)));
+		InDutch(() =>
+		{
+			Assert.Equal("1.5,-2.25,300", JUtil.V3ToStr(v));
+			Assert.Equal(v, JUtil.StrToV3(JUtil.V3ToStr(v)));
+		});
 		Assert.Equal(new Vector3(1f, 2f, 3f), JUtil.StrToV3("1,2,3,4"));
 		Assert.Throws<IndexOutOfRangeException>(() => JUtil.StrToV3("1,2"));
 		Vector3[] a = { v, new Vector3(0f, 1f, 2f) };
