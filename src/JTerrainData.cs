@@ -44,7 +44,7 @@ public class JTerrainData
 	/// </summary>
 	public void Resize(int cx, int cy, int countX, int countY)
 	{
-		JCellData[] array = new JCellData[countX * countY];
+		JCellData[] newCells = new JCellData[countX * countY];
 		for (int i = 0; i < countY; i++)
 		{
 			for (int j = 0; j < countX; j++)
@@ -56,10 +56,10 @@ public class JTerrainData
 					jcellData.Load();
 				jcellData.xIndex = j;
 				jcellData.yIndex = i;
-				array[j + i * countX] = jcellData;
+				newCells[j + i * countX] = jcellData;
 			}
 		}
-		this.cells = array;
+		this.cells = newCells;
 		this.cWidth = countX;
 		this.cHeight = countY;
 		this.width = this.cWidth * JTerrainData.CELL_SIZE;
@@ -82,20 +82,20 @@ public class JTerrainData
 		JTerrainData jterrainData = new JTerrainData(scenario);
 		// A save game takes priority over the scenario's own folder. The path is joined with no
 		// separator added, so it is expected to end with one.
-		string text = scenario.saveGamePath;
-		if (text == null)
+		string fileName = scenario.saveGamePath;
+		if (fileName == null)
 		{
-			text = scenario.scenarioPath;
+			fileName = scenario.scenarioPath;
 		}
-		text += "terrain.dat";
-		using FileStream input = new FileStream(text, FileMode.Open);
+		fileName += "terrain.dat";
+		using FileStream input = new FileStream(fileName, FileMode.Open);
 		BinaryReader binaryReader = new BinaryReader(input);
 		// The file starts with a 64-bit version number; any other value stops the load before the
 		// size is read.
 		if (binaryReader.ReadInt64() != JConfig.FILE_VERSION)
 		{
 			binaryReader.Close();
-			throw new Exception("Wrong version for " + text);
+			throw new Exception("Wrong version for " + fileName);
 		}
 		jterrainData.width = binaryReader.ReadInt32();
 		jterrainData.height = binaryReader.ReadInt32();
@@ -176,30 +176,28 @@ public class JTerrainData
 			byte[] targetMap = jcellData.GetTargetMap(targetId);
 			if (targetMap != null)
 			{
-				int num = 0;
-				int num2 = 0;
-				// The bit mask starts at MIN_SIZE (128, the top bit of a byte) so the first point
+				int dataIndex = 0;
+				// The bit mask starts at 0x80 (128, the top bit of a byte) so the first point
 				// reads a fresh byte. After that it moves from 1 up to 128, and each byte covers 8
 				// points in a row, lowest bit first.
-				int num3 = JTerrainData.MIN_SIZE;
-				int num4 = 0;
+				int bitMask = 0x80;
+				int newData = 0;
 				for (int j = 0; j < JTerrainData.CELL_SIZE; j++)
 				{
 					for (int k = 0; k < JTerrainData.CELL_SIZE; k++)
 					{
-						if (num3 == JTerrainData.MIN_SIZE)
+						if (bitMask == 0x80)
 						{
-							num4 = (int)targetMap[num2++];
-							num3 = 1;
+							newData = targetMap[dataIndex++];
+							bitMask = 1;
 						}
 						else
 						{
-							num3 <<= 1;
+							bitMask <<= 1;
 						}
-						if ((num4 & num3) != 0)
+						if ((newData & bitMask) != 0)
 						{
 							processFunc(jcellData, k, j, extra);
-							num++;
 						}
 					}
 				}
@@ -223,7 +221,7 @@ public class JTerrainData
 			return;
 		}
 		// The low 4 bits of the action are the value stored per point in the measure map.
-		int num = (int)(action & (EActionTypes)15);
+		int val = (int)action & 15;
 		foreach (JCellData jcellData in this.cells)
 		{
 			byte[] targetMap = jcellData.GetTargetMap(targetId);
@@ -232,25 +230,25 @@ public class JTerrainData
 				JAreaMapCell cell = measureMap.GetCell(jcellData.xIndex, jcellData.yIndex);
 				// Cells where this action was never applied are skipped without decoding their
 				// bitmap.
-				if (cell != null && cell.GetCount(num) > 0)
+				if (cell != null && cell.GetCount(val) > 0)
 				{
-					int num2 = 0;
-					int num3 = JTerrainData.MIN_SIZE;
-					int num4 = 0;
+					int dataIndex = 0;
+					int bitMask = 0x80;
+					int newData = 0;
 					for (int j = 0; j < JTerrainData.CELL_SIZE; j++)
 					{
 						for (int k = 0; k < JTerrainData.CELL_SIZE; k++)
 						{
-							if (num3 == JTerrainData.MIN_SIZE)
+							if (bitMask == 0x80)
 							{
-								num4 = (int)targetMap[num2++];
-								num3 = 1;
+								newData = targetMap[dataIndex++];
+								bitMask = 1;
 							}
 							else
 							{
-								num3 <<= 1;
+								bitMask <<= 1;
 							}
-							if ((num4 & num3) != 0 && (int)cell.Get(k, j) == num)
+							if ((newData & bitMask) != 0 && cell.Get(k, j) == val)
 							{
 								processFunc(jcellData, k, j, extra);
 							}
@@ -271,7 +269,7 @@ public class JTerrainData
 		{
 			return;
 		}
-		int num = (int)(research & (EResearchTypes)15);
+		int val = (int)research & 15;
 		JInventarisationMap inventarisationMap = this.scenario.progress.GetInventarisationMap();
 		if (inventarisationMap == null)
 		{
@@ -283,25 +281,25 @@ public class JTerrainData
 			if (targetMap != null)
 			{
 				JAreaMapCell cell = inventarisationMap.GetCell(jcellData.xIndex, jcellData.yIndex);
-				if (cell != null && cell.GetCount(num) > 0)
+				if (cell != null && cell.GetCount(val) > 0)
 				{
-					int num2 = 0;
-					int num3 = JTerrainData.MIN_SIZE;
-					int num4 = 0;
+					int dataIndex = 0;
+					int bitMask = 0x80;
+					int newData = 0;
 					for (int j = 0; j < JTerrainData.CELL_SIZE; j++)
 					{
 						for (int k = 0; k < JTerrainData.CELL_SIZE; k++)
 						{
-							if (num3 == JTerrainData.MIN_SIZE)
+							if (bitMask == 0x80)
 							{
-								num4 = (int)targetMap[num2++];
-								num3 = 1;
+								newData = targetMap[dataIndex++];
+								bitMask = 1;
 							}
 							else
 							{
-								num3 <<= 1;
+								bitMask <<= 1;
 							}
-							if ((num4 & num3) != 0 && (int)cell.Get(k, j) == num)
+							if ((newData & bitMask) != 0 && cell.Get(k, j) == val)
 							{
 								processFunc(jcellData, k, j, extra);
 							}
@@ -318,20 +316,20 @@ public class JTerrainData
 	/// </summary>
 	public bool CheckTargetMapAt(int targetId, int x, int y)
 	{
-		int num = (x >> 6) + this.cWidth * (y >> 6);
-		byte[] targetMap = this.cells[num].GetTargetMap(targetId);
+		int cellIndex = (x >> JTerrainData.CELL_SIZE2EXP) + this.cWidth * (y >> JTerrainData.CELL_SIZE2EXP);
+		byte[] targetMap = this.cells[cellIndex].GetTargetMap(targetId);
 		if (targetMap == null)
 		{
 			return false;
 		}
-		x &= 63;
-		y &= 63;
+		x &= JTerrainData.CELL_MASK;
+		y &= JTerrainData.CELL_MASK;
 		// Bit index within a 64x64 cell: y * 64 + x. Byte index is that value divided by 8 and the
 		// bit is its low 3 bits, so (x = 10, y = 1) gives bit 74, which is byte 9, bit 2.
-		int num2 = y << 6 | x;
-		int num3 = (int)targetMap[num2 >> 3];
-		int num4 = 1 << (num2 & 7);
-		return (num3 & num4) != 0;
+		int offset = y << JTerrainData.CELL_SIZE2EXP | x;
+		int bits = targetMap[offset >> 3];
+		int mask = 1 << (offset & 7);
+		return (bits & mask) != 0;
 	}
 
 	public void RemoveUnusedParameters()
@@ -348,12 +346,12 @@ public class JTerrainData
 		{
 			return string.Empty;
 		}
-		// x >> 6 and x & 63 split a point coordinate into cell index and in-cell offset; x = 130
-		// gives cell 2, offset 2.
-		int num = (x >> 6) + this.cWidth * (y >> 6);
-		x &= 63;
-		y &= 63;
-		return this.cells[num].GetDebugHeight(x, y);
+		// x >> CELL_SIZE2EXP and x & CELL_MASK split a point coordinate into cell index and in-cell
+		// offset; x = 130 gives cell 2, offset 2.
+		int cellIndex = (x >> JTerrainData.CELL_SIZE2EXP) + this.cWidth * (y >> JTerrainData.CELL_SIZE2EXP);
+		x &= JTerrainData.CELL_MASK;
+		y &= JTerrainData.CELL_MASK;
+		return this.cells[cellIndex].GetDebugHeight(x, y);
 	}
 
 	/// <summary>
@@ -365,10 +363,10 @@ public class JTerrainData
 		{
 			return 0f;
 		}
-		int num = (x >> 6) + this.cWidth * (y >> 6);
-		x &= 63;
-		y &= 63;
-		return this.cells[num].GetHeight(x, y);
+		int cellIndex = (x >> JTerrainData.CELL_SIZE2EXP) + this.cWidth * (y >> JTerrainData.CELL_SIZE2EXP);
+		x &= JTerrainData.CELL_MASK;
+		y &= JTerrainData.CELL_MASK;
+		return this.cells[cellIndex].GetHeight(x, y);
 	}
 
 	public float GetWaterHeight(int x, int y)
@@ -377,10 +375,10 @@ public class JTerrainData
 		{
 			return 0f;
 		}
-		int num = (x >> 6) + this.cWidth * (y >> 6);
-		x &= 63;
-		y &= 63;
-		return this.cells[num].GetWaterHeight(x, y);
+		int cellIndex = (x >> JTerrainData.CELL_SIZE2EXP) + this.cWidth * (y >> JTerrainData.CELL_SIZE2EXP);
+		x &= JTerrainData.CELL_MASK;
+		y &= JTerrainData.CELL_MASK;
+		return this.cells[cellIndex].GetWaterHeight(x, y);
 	}
 
 	public float GetAdjustedWaterHeight(int x, int y)
@@ -389,10 +387,10 @@ public class JTerrainData
 		{
 			return 0f;
 		}
-		int num = (x >> 6) + this.cWidth * (y >> 6);
-		x &= 63;
-		y &= 63;
-		return this.cells[num].GetAdjustedWaterHeight(x, y);
+		int cellIndex = (x >> JTerrainData.CELL_SIZE2EXP) + this.cWidth * (y >> JTerrainData.CELL_SIZE2EXP);
+		x &= JTerrainData.CELL_MASK;
+		y &= JTerrainData.CELL_MASK;
+		return this.cells[cellIndex].GetAdjustedWaterHeight(x, y);
 	}
 
 	public JXSuccession GetSuccession(int x, int y)
@@ -401,10 +399,10 @@ public class JTerrainData
 		{
 			return null;
 		}
-		int num = (x >> 6) + this.cWidth * (y >> 6);
-		x &= 63;
-		y &= 63;
-		return this.cells[num].GetSuccession(x, y);
+		int cellIndex = (x >> JTerrainData.CELL_SIZE2EXP) + this.cWidth * (y >> JTerrainData.CELL_SIZE2EXP);
+		x &= JTerrainData.CELL_MASK;
+		y &= JTerrainData.CELL_MASK;
+		return this.cells[cellIndex].GetSuccession(x, y);
 	}
 
 	public JXVegetation GetVegetation(int x, int y)
@@ -413,10 +411,10 @@ public class JTerrainData
 		{
 			return null;
 		}
-		int num = (x >> 6) + this.cWidth * (y >> 6);
-		x &= 63;
-		y &= 63;
-		return this.cells[num].GetVegetation(x, y);
+		int cellIndex = (x >> JTerrainData.CELL_SIZE2EXP) + this.cWidth * (y >> JTerrainData.CELL_SIZE2EXP);
+		x &= JTerrainData.CELL_MASK;
+		y &= JTerrainData.CELL_MASK;
+		return this.cells[cellIndex].GetVegetation(x, y);
 	}
 
 	public JXVegetation GetVegetation(int x, int y, out int variant)
@@ -426,10 +424,10 @@ public class JTerrainData
 			variant = 0;
 			return null;
 		}
-		int num = (x >> 6) + this.cWidth * (y >> 6);
-		x &= 63;
-		y &= 63;
-		return this.cells[num].GetVegetation(x, y, out variant);
+		int cellIndex = (x >> JTerrainData.CELL_SIZE2EXP) + this.cWidth * (y >> JTerrainData.CELL_SIZE2EXP);
+		x &= JTerrainData.CELL_MASK;
+		y &= JTerrainData.CELL_MASK;
+		return this.cells[cellIndex].GetVegetation(x, y, out variant);
 	}
 
 	public byte GetData(EParamTypes t, int x, int y)
@@ -438,10 +436,10 @@ public class JTerrainData
 		{
 			return 0;
 		}
-		int num = (x >> 6) + this.cWidth * (y >> 6);
-		x &= 63;
-		y &= 63;
-		return this.cells[num].GetData(t, x, y);
+		int cellIndex = (x >> JTerrainData.CELL_SIZE2EXP) + this.cWidth * (y >> JTerrainData.CELL_SIZE2EXP);
+		x &= JTerrainData.CELL_MASK;
+		y &= JTerrainData.CELL_MASK;
+		return this.cells[cellIndex].GetData(t, x, y);
 	}
 
 	public byte GetSpecial(int x, int y)
@@ -450,10 +448,10 @@ public class JTerrainData
 		{
 			return 0;
 		}
-		int num = (x >> 6) + this.cWidth * (y >> 6);
-		x &= 63;
-		y &= 63;
-		return this.cells[num].GetSpecial(x, y);
+		int cellIndex = (x >> JTerrainData.CELL_SIZE2EXP) + this.cWidth * (y >> JTerrainData.CELL_SIZE2EXP);
+		x &= JTerrainData.CELL_MASK;
+		y &= JTerrainData.CELL_MASK;
+		return this.cells[cellIndex].GetSpecial(x, y);
 	}
 
 	public void SetHeight(int x, int y, float v)
@@ -462,10 +460,10 @@ public class JTerrainData
 		{
 			return;
 		}
-		int num = (x >> 6) + this.cWidth * (y >> 6);
-		x &= 63;
-		y &= 63;
-		this.cells[num].SetHeight(x, y, v);
+		int cellIndex = (x >> JTerrainData.CELL_SIZE2EXP) + this.cWidth * (y >> JTerrainData.CELL_SIZE2EXP);
+		x &= JTerrainData.CELL_MASK;
+		y &= JTerrainData.CELL_MASK;
+		this.cells[cellIndex].SetHeight(x, y, v);
 	}
 
 	public void SetWaterHeight(int x, int y, float v)
@@ -474,10 +472,10 @@ public class JTerrainData
 		{
 			return;
 		}
-		int num = (x >> 6) + this.cWidth * (y >> 6);
-		x &= 63;
-		y &= 63;
-		this.cells[num].SetWaterHeight(x, y, v);
+		int cellIndex = (x >> JTerrainData.CELL_SIZE2EXP) + this.cWidth * (y >> JTerrainData.CELL_SIZE2EXP);
+		x &= JTerrainData.CELL_MASK;
+		y &= JTerrainData.CELL_MASK;
+		this.cells[cellIndex].SetWaterHeight(x, y, v);
 	}
 
 	public void SetAdjustedWaterHeight(int x, int y, float v)
@@ -486,10 +484,10 @@ public class JTerrainData
 		{
 			return;
 		}
-		int num = (x >> 6) + this.cWidth * (y >> 6);
-		x &= 63;
-		y &= 63;
-		this.cells[num].SetAdjustedWaterHeight(x, y, v);
+		int cellIndex = (x >> JTerrainData.CELL_SIZE2EXP) + this.cWidth * (y >> JTerrainData.CELL_SIZE2EXP);
+		x &= JTerrainData.CELL_MASK;
+		y &= JTerrainData.CELL_MASK;
+		this.cells[cellIndex].SetAdjustedWaterHeight(x, y, v);
 	}
 
 	public void SetVegetation(int x, int y, JXVegetation vegetation, int variant)
@@ -498,10 +496,10 @@ public class JTerrainData
 		{
 			return;
 		}
-		int num = (x >> 6) + this.cWidth * (y >> 6);
-		x &= 63;
-		y &= 63;
-		this.cells[num].SetVegetation(x, y, vegetation, variant);
+		int cellIndex = (x >> JTerrainData.CELL_SIZE2EXP) + this.cWidth * (y >> JTerrainData.CELL_SIZE2EXP);
+		x &= JTerrainData.CELL_MASK;
+		y &= JTerrainData.CELL_MASK;
+		this.cells[cellIndex].SetVegetation(x, y, vegetation, variant);
 	}
 
 	public void SetVegetation(int x, int y, JXTerrainTile tile)
@@ -510,10 +508,10 @@ public class JTerrainData
 		{
 			return;
 		}
-		int num = (x >> 6) + this.cWidth * (y >> 6);
-		x &= 63;
-		y &= 63;
-		this.cells[num].SetVegetation(x, y, tile);
+		int cellIndex = (x >> JTerrainData.CELL_SIZE2EXP) + this.cWidth * (y >> JTerrainData.CELL_SIZE2EXP);
+		x &= JTerrainData.CELL_MASK;
+		y &= JTerrainData.CELL_MASK;
+		this.cells[cellIndex].SetVegetation(x, y, tile);
 	}
 
 	public void SetData(EParamTypes t, int x, int y, byte v)
@@ -522,10 +520,10 @@ public class JTerrainData
 		{
 			return;
 		}
-		int num = (x >> 6) + this.cWidth * (y >> 6);
-		x &= 63;
-		y &= 63;
-		this.cells[num].SetData(t, x, y, v);
+		int cellIndex = (x >> JTerrainData.CELL_SIZE2EXP) + this.cWidth * (y >> JTerrainData.CELL_SIZE2EXP);
+		x &= JTerrainData.CELL_MASK;
+		y &= JTerrainData.CELL_MASK;
+		this.cells[cellIndex].SetData(t, x, y, v);
 	}
 
 	public void SetSpecial(int x, int y, byte v, byte mask)
@@ -534,10 +532,10 @@ public class JTerrainData
 		{
 			return;
 		}
-		int num = (x >> 6) + this.cWidth * (y >> 6);
-		x &= 63;
-		y &= 63;
-		this.cells[num].SetSpecial(x, y, v, mask);
+		int cellIndex = (x >> JTerrainData.CELL_SIZE2EXP) + this.cWidth * (y >> JTerrainData.CELL_SIZE2EXP);
+		x &= JTerrainData.CELL_MASK;
+		y &= JTerrainData.CELL_MASK;
+		this.cells[cellIndex].SetSpecial(x, y, v, mask);
 	}
 
 	public void SetSpecial(int x, int y, byte v)
@@ -546,10 +544,10 @@ public class JTerrainData
 		{
 			return;
 		}
-		int num = (x >> 6) + this.cWidth * (y >> 6);
-		x &= 63;
-		y &= 63;
-		this.cells[num].SetSpecial(x, y, v);
+		int cellIndex = (x >> JTerrainData.CELL_SIZE2EXP) + this.cWidth * (y >> JTerrainData.CELL_SIZE2EXP);
+		x &= JTerrainData.CELL_MASK;
+		y &= JTerrainData.CELL_MASK;
+		this.cells[cellIndex].SetSpecial(x, y, v);
 	}
 
 	/// <summary>
@@ -562,21 +560,21 @@ public class JTerrainData
 		{
 			return 0f;
 		}
-		int num = x >> 6;
-		int num2 = y >> 6;
-		x &= 63;
-		y &= 63;
-		if (num == this.cWidth)
+		int cx = x >> JTerrainData.CELL_SIZE2EXP;
+		int cy = y >> JTerrainData.CELL_SIZE2EXP;
+		x &= JTerrainData.CELL_MASK;
+		y &= JTerrainData.CELL_MASK;
+		if (cx == this.cWidth)
 		{
-			num--;
+			cx--;
 			x += JTerrainData.CELL_SIZE;
 		}
-		if (num2 == this.cHeight)
+		if (cy == this.cHeight)
 		{
-			num2--;
+			cy--;
 			y += JTerrainData.CELL_SIZE;
 		}
-		return this.cells[num + this.cWidth * num2].GetCornerHeight(x, y);
+		return this.cells[cx + this.cWidth * cy].GetCornerHeight(x, y);
 	}
 
 	public JCellData.BuildingData AddBuilding(out JCellData cell, Vector3 pos, Quaternion rot, Vector3 scale, JElements.BuildingWrapper building)
@@ -584,11 +582,11 @@ public class JTerrainData
 		// World positions are divided by HORIZONTAL_SCALE * 64 to find the cell, clamped so
 		// positions off the map go to an edge cell. The stored position is local to that cell in
 		// point units.
-		int num = Mathf.Clamp((int)(pos.x / (JTerrainData.HORIZONTAL_SCALE * 64f)), 0, this.cWidth - 1);
-		int num2 = Mathf.Clamp((int)(pos.z / (JTerrainData.HORIZONTAL_SCALE * 64f)), 0, this.cHeight - 1);
-		pos.x = pos.x / JTerrainData.HORIZONTAL_SCALE - (float)(num * JTerrainData.CELL_SIZE);
-		pos.z = pos.z / JTerrainData.HORIZONTAL_SCALE - (float)(num2 * JTerrainData.CELL_SIZE);
-		cell = this.cells[num + this.cWidth * num2];
+		int cx = Mathf.Clamp((int)(pos.x / (JTerrainData.HORIZONTAL_SCALE * JTerrainData.CELL_SIZE)), 0, this.cWidth - 1);
+		int cy = Mathf.Clamp((int)(pos.z / (JTerrainData.HORIZONTAL_SCALE * JTerrainData.CELL_SIZE)), 0, this.cHeight - 1);
+		pos.x = pos.x / JTerrainData.HORIZONTAL_SCALE - cx * JTerrainData.CELL_SIZE;
+		pos.z = pos.z / JTerrainData.HORIZONTAL_SCALE - cy * JTerrainData.CELL_SIZE;
+		cell = this.cells[cx + this.cWidth * cy];
 		return cell.AddBuilding(pos, rot, scale, building);
 	}
 
@@ -598,10 +596,10 @@ public class JTerrainData
 		{
 			return;
 		}
-		int num = (x >> 6) + this.cWidth * (y >> 6);
-		x &= 63;
-		y &= 63;
-		this.cells[num].SetNeedCalculateSuccession(x, y);
+		int cellIndex = (x >> JTerrainData.CELL_SIZE2EXP) + this.cWidth * (y >> JTerrainData.CELL_SIZE2EXP);
+		x &= JTerrainData.CELL_MASK;
+		y &= JTerrainData.CELL_MASK;
+		this.cells[cellIndex].SetNeedCalculateSuccession(x, y);
 	}
 
 	public bool NeedCalculateSuccession(int x, int y)
@@ -610,10 +608,10 @@ public class JTerrainData
 		{
 			return false;
 		}
-		int num = (x >> 6) + this.cWidth * (y >> 6);
-		x &= 63;
-		y &= 63;
-		return this.cells[num].NeedCalculateSuccession(x, y);
+		int cellIndex = (x >> JTerrainData.CELL_SIZE2EXP) + this.cWidth * (y >> JTerrainData.CELL_SIZE2EXP);
+		x &= JTerrainData.CELL_MASK;
+		y &= JTerrainData.CELL_MASK;
+		return this.cells[cellIndex].NeedCalculateSuccession(x, y);
 	}
 
 	/// <summary>
@@ -630,10 +628,10 @@ public class JTerrainData
 		{
 			return;
 		}
-		int num = (x >> 6) + this.cWidth * (y >> 6);
-		x &= 63;
-		y &= 63;
-		this.cells[num].SetTarget(index, x, y);
+		int cellIndex = (x >> JTerrainData.CELL_SIZE2EXP) + this.cWidth * (y >> JTerrainData.CELL_SIZE2EXP);
+		x &= JTerrainData.CELL_MASK;
+		y &= JTerrainData.CELL_MASK;
+		this.cells[cellIndex].SetTarget(index, x, y);
 	}
 
 	public int GetAnimalSpecies(int x, int y, int index)
@@ -642,10 +640,10 @@ public class JTerrainData
 		{
 			return 0;
 		}
-		int num = (x >> 6) + this.cWidth * (y >> 6);
-		x &= 63;
-		y &= 63;
-		return this.cells[num].GetAnimalSpeciesValue(x, y, index);
+		int cellIndex = (x >> JTerrainData.CELL_SIZE2EXP) + this.cWidth * (y >> JTerrainData.CELL_SIZE2EXP);
+		x &= JTerrainData.CELL_MASK;
+		y &= JTerrainData.CELL_MASK;
+		return this.cells[cellIndex].GetAnimalSpeciesValue(x, y, index);
 	}
 
 	public void SetAnimalSpecies(int x, int y, int index, int v)
@@ -654,10 +652,10 @@ public class JTerrainData
 		{
 			return;
 		}
-		int num = (x >> 6) + this.cWidth * (y >> 6);
-		x &= 63;
-		y &= 63;
-		this.cells[num].SetAnimalSpeciesValue(x, y, index, v);
+		int cellIndex = (x >> JTerrainData.CELL_SIZE2EXP) + this.cWidth * (y >> JTerrainData.CELL_SIZE2EXP);
+		x &= JTerrainData.CELL_MASK;
+		y &= JTerrainData.CELL_MASK;
+		this.cells[cellIndex].SetAnimalSpeciesValue(x, y, index, v);
 	}
 
 	public int GetSpecies(int x, int y, int index)
@@ -666,10 +664,10 @@ public class JTerrainData
 		{
 			return 0;
 		}
-		int num = (x >> 6) + this.cWidth * (y >> 6);
-		x &= 63;
-		y &= 63;
-		return this.cells[num].GetSpeciesValue(x, y, index);
+		int cellIndex = (x >> JTerrainData.CELL_SIZE2EXP) + this.cWidth * (y >> JTerrainData.CELL_SIZE2EXP);
+		x &= JTerrainData.CELL_MASK;
+		y &= JTerrainData.CELL_MASK;
+		return this.cells[cellIndex].GetSpeciesValue(x, y, index);
 	}
 
 	public void SetSpecies(int x, int y, int index, int v)
@@ -678,10 +676,10 @@ public class JTerrainData
 		{
 			return;
 		}
-		int num = (x >> 6) + this.cWidth * (y >> 6);
-		x &= 63;
-		y &= 63;
-		this.cells[num].SetSpeciesValue(x, y, index, v);
+		int cellIndex = (x >> JTerrainData.CELL_SIZE2EXP) + this.cWidth * (y >> JTerrainData.CELL_SIZE2EXP);
+		x &= JTerrainData.CELL_MASK;
+		y &= JTerrainData.CELL_MASK;
+		this.cells[cellIndex].SetSpeciesValue(x, y, index, v);
 	}
 
 	public JCellData GetCell(int cx, int cy)
@@ -718,48 +716,48 @@ public class JTerrainData
 	/// </summary>
 	public void UpdateAdjustedWaterMap(int xc, int yc)
 	{
-		int num = Mathf.Max(0, xc - JTerrainData.RANGE);
-		int num2 = Mathf.Max(0, yc - JTerrainData.RANGE);
-		int num3 = Mathf.Min(this.width - 1, xc + JTerrainData.RANGE);
-		int num4 = Mathf.Min(this.height - 1, yc + JTerrainData.RANGE);
-		float num5 = 0f;
+		int xLow = Mathf.Max(0, xc - JTerrainData.RANGE);
+		int yLow = Mathf.Max(0, yc - JTerrainData.RANGE);
+		int xHigh = Mathf.Min(this.width - 1, xc + JTerrainData.RANGE);
+		int yHigh = Mathf.Min(this.height - 1, yc + JTerrainData.RANGE);
+		float strength = 0f;
 		float waterHeight = this.GetWaterHeight(xc, yc);
 		float height = this.GetHeight(xc, yc);
 		// Points already under water are not affected; their strength stays 0.
 		if (waterHeight < height)
 		{
-			for (int i = num2; i <= num4; i++)
+			for (int i = yLow; i <= yHigh; i++)
 			{
-				for (int j = num; j <= num3; j++)
+				for (int j = xLow; j <= xHigh; j++)
 				{
-					int num6 = (int)(this.GetSpecial(j, i) & 7);
-					if (num6 != 0)
+					int level = this.GetSpecial(j, i) & 7;
+					if (level != 0)
 					{
-						int num7 = (j - xc) * (j - xc) + (i - yc) * (i - yc);
-						if (num7 <= 2)
+						int distSq = (j - xc) * (j - xc) + (i - yc) * (i - yc);
+						if (distSq <= 2)
 						{
 							// Within distance sqrt(2), diagonal neighbours included, full strength
 							// applies: 0.25 + 0.107 * level, so level 7 gives 0.999.
-							num5 = Mathf.Max(num5, 0.25f + (float)num6 * 0.107f);
+							strength = Mathf.Max(strength, 0.25f + level * 0.107f);
 						}
-						else if (num7 < 36)
+						else if (distSq < 36)
 						{
 							// Beyond that, strength is divided by 3 to the power sqrt(d² - 2) out
 							// to a distance below 6. At d² = 4 the divisor is about 4.7.
-							float num8 = Mathf.Sqrt((float)(num7 - 2));
-							num5 = Mathf.Max(num5, (0.25f + (float)num6 * 0.107f) / Mathf.Pow(3f, num8));
+							float dist = Mathf.Sqrt(distSq - 2);
+							strength = Mathf.Max(strength, (0.25f + level * 0.107f) / Mathf.Pow(3f, dist));
 						}
 					}
 				}
 			}
 		}
-		num5 = Mathf.Clamp01(num5);
-		this.SetData(EParamTypes.Sloot, xc, yc, (byte)(255f * num5));
-		if (num5 > 0f)
+		strength = Mathf.Clamp01(strength);
+		this.SetData(EParamTypes.Sloot, xc, yc, (byte)(255f * strength));
+		if (strength > 0f)
 		{
 			// Water drops to at least 1.25 + 0.2 * strength below the ground, but is never raised
 			// above its original level.
-			float v = Mathf.Min(waterHeight, height - 1.25f - 0.2f * num5);
+			float v = Mathf.Min(waterHeight, height - 1.25f - 0.2f * strength);
 			this.SetAdjustedWaterHeight(xc, yc, v);
 		}
 		else
