@@ -16,8 +16,8 @@ public class JVarContext
 			this.SetupConsts();
 		}
 		// Default values; loaded XML variables override these.
-		this.SetValue("LASTMEASURE", 61441L);
-		this.SetValue("LASTRESEARCH", 255L);
+		this.SetValue("LASTMEASURE", (long)EActionTypes.UNDEFINED);
+		this.SetValue("LASTRESEARCH", (long)EResearchTypes.UNDEFINED);
 		this.SetValue("VIEWEDENCYCLOPEDIA", 0L);
 	}
 
@@ -59,27 +59,27 @@ public class JVarContext
 		JVarContext.consts = new Dictionary<string, long>();
 		foreach (EActionTypes eactionTypes in Enum.GetValues(typeof(EActionTypes)))
 		{
-			int num = (int)eactionTypes;
+			int value = (int)eactionTypes;
 			// Only enum values in 1..254 with a non-zero low nibble become constants, which skips
 			// group-only values and the 255 "none" value.
-			if (num > 0 && num < 255 && (num & 15) != 0)
+			if (value > 0 && value < 255 && (value & 15) != 0)
 			{
-				JVarContext.consts.Add(eactionTypes.ToString().ToUpper(), (long)num);
+				JVarContext.consts.Add(eactionTypes.ToString().ToUpper(), value);
 			}
 		}
 		foreach (EResearchTypes eresearchTypes in Enum.GetValues(typeof(EResearchTypes)))
 		{
-			int num2 = (int)eresearchTypes;
-			if (num2 > 0 && num2 < 255 && (num2 & 15) != 0)
+			int value = (int)eresearchTypes;
+			if (value > 0 && value < 255 && (value & 15) != 0)
 			{
-				JVarContext.consts.Add(eresearchTypes.ToString().ToUpper(), (long)num2);
+				JVarContext.consts.Add(eresearchTypes.ToString().ToUpper(), value);
 			}
 		}
 		foreach (EParamTypes eparamTypes in Enum.GetValues(typeof(EParamTypes)))
 		{
 			if (eparamTypes != EParamTypes.UNDEFINED)
 			{
-				JVarContext.consts.Add(eparamTypes.ToString().ToUpper(), (long)((int)eparamTypes));
+				JVarContext.consts.Add(eparamTypes.ToString().ToUpper(), (long)eparamTypes);
 			}
 		}
 		JVarContext.consts.Add("true", 1L);
@@ -99,15 +99,15 @@ public class JVarContext
 				// val makes long.Parse throw.
 				if (nodeType == XmlNodeType.Element && reader.Name.ToLower() == "variable")
 				{
-					string attribute = reader.GetAttribute("name");
-					long num = long.Parse(reader.GetAttribute("val"));
-					if (this.vars.ContainsKey(attribute))
+					string name = reader.GetAttribute("name");
+					long value = long.Parse(reader.GetAttribute("val"));
+					if (this.vars.ContainsKey(name))
 					{
-						this.vars[attribute] = num;
+						this.vars[name] = value;
 					}
 					else
 					{
-						this.vars.Add(attribute, num);
+						this.vars.Add(name, value);
 					}
 				}
 				else if (nodeType == XmlNodeType.EndElement && reader.Name.ToLower() == "context")
