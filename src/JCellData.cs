@@ -2210,7 +2210,7 @@ public class JCellData
                         float tempX = td.x, tempY = td.y, tempR = td.r;
                         if (tempR > 0f)
                         {
-                            float tempRandom = (float)rnd.NextDouble() * 3.1415927f * 2f;
+                            float tempRandom = (float)rnd.NextDouble() * Mathf.PI * 2f;
                             tempR *= (float)rnd.NextDouble();
                             tempX += Mathf.Sin(tempRandom) * tempR;
                             tempY += Mathf.Cos(tempRandom) * tempR;
@@ -2240,7 +2240,7 @@ public class JCellData
                         float tempX = o.x, tempY = o.y, tempR = o.r;
                         if (tempR > 0f)
                         {
-                            float tempRandom = (float)rnd.NextDouble() * 3.1415927f * 2f;
+                            float tempRandom = (float)rnd.NextDouble() * Mathf.PI * 2f;
                             tempR *= (float)rnd.NextDouble();
                             tempX += Mathf.Sin(tempRandom) * tempR;
                             tempY += Mathf.Cos(tempRandom) * tempR;

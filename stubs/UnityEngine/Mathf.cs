@@ -5,7 +5,7 @@ namespace UnityEngine
 {
 	public struct Mathf
 	{
-		internal const float PI = 3.14159274f;
+		public const float PI = 3.14159274f;
 		internal const float Deg2Rad = PI / 180f;
 		internal const float Rad2Deg = 180f / PI;
 
